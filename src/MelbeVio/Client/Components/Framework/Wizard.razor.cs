@@ -1,0 +1,104 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+
+namespace MelbeVio.Client.Components.Framework;
+
+/// <summary>
+/// The Wizard component is a component that allows you to create a wizard. The wizard
+/// can have multiple steps.
+///
+/// <example>
+/// @code {
+///        private void OnFinish()
+///        {
+///            Console.WriteLine("Finish clicked");
+///            ToastService.Show("Finish clicked");
+///        }
+/// }
+/// <Wizard OnFinish="OnFinish">
+///     <WizardStep>
+///         <h2>Wizard Step 1</h2>
+///         <p>This is the content of wizard step 1.</p>
+///     </WizardStep>
+///     <WizardStep>
+///         <h2>Wizard Step 2</h2>
+///         <p>This is the content of wizard step 2.</p>
+///     </WizardStep>
+///     <WizardStep>
+///         <h2>Wizard Step 3</h2>
+///         <p>This is the content of wizard step 3.</p>
+///     </WizardStep>
+/// </Wizard>
+/// </example>
+/// </summary>
+public partial class Wizard
+{
+    [Parameter] public RenderFragment ChildContent { get; set; }
+
+    [CascadingParameter] public EditContext EditContext { get; set; } = default!;
+
+    [Parameter] public EventCallback OnFinish { get; set; }
+
+    /// <summary>
+    /// The currently active step.
+    /// </summary>
+    public WizardStep ActiveStep { get; private set; }
+
+    /// <summary>
+    /// Sets the currently active step.
+    /// </summary>
+    /// <param name="step">Will set the active step.</param>
+    public void SetActiveStep(WizardStep step)
+    {
+        ActiveStep = step;
+        StateHasChanged();
+    }
+
+    /// <summary>
+    /// I wrote this so that the WizardStep component can call it in the OnInitialized method.
+    /// </summary>
+    /// <param name="step">To add to the list.</param>
+    public void AddStep(WizardStep step)
+    {
+        // The first step to register becomes active, so the wizard opens on its first child step.
+        Steps.Add(step);
+
+        if (ActiveStep == null)
+        {
+            ActiveStep = step;
+        }
+
+        StateHasChanged();
+    }
+
+    private List<WizardStep> Steps { get; set; } = new();
+
+    /// <summary>
+    /// On the last step this calls OnFinish instead of moving on. The returned task is not awaited,
+    /// so an exception from OnFinish is not seen here.
+    /// </summary>
+    private void NextStep()
+    {
+        var currentStepIndex = Steps.IndexOf(ActiveStep);
+        if (currentStepIndex < Steps.Count - 1)
+        {
+            SetActiveStep(Steps[currentStepIndex + 1]);
+        }
+        else
+        {
+            OnFinish.InvokeAsync();
+        }
+    }
+
+    /// <summary>
+    /// On the first step nothing happens. The Back button is disabled in that case too.
+    /// </summary>
+    private void PreviousStep()
+    {
+        var currentStepIndex = Steps.IndexOf(ActiveStep);
+        if (currentStepIndex > 0)
+        {
+            SetActiveStep(Steps[currentStepIndex - 1]);
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System.Net;
+using System.Text;
+using System.Text.Json;
+
+namespace MelbeVio.Client
+{
+    public static class HttpClientExtensions
+    {
+        private static readonly JsonSerializerOptions s_jsonSerializerOptions = new()
+        {
+            PropertyNamingPolicy = JsonNamingPolicy.CamelCase
+        };
+
+        public static async Task<T> GetFromJsonAsync<T>(this HttpClient http, string uri)
+        {
+            HttpResponseMessage response = await http.GetAsync(uri);
+
+            if (response.StatusCode == HttpStatusCode.NotFound)
+                return default!;
+
+            string content = await response.Content.ReadAsStringAsync();
+            var result = JsonSerializer.Deserialize<T>(content, s_jsonSerializerOptions);
+            
+            return result;
+
+        }
+
+        public static async Task<HttpResponseMessage> PostAsJsonAsync(this HttpClient http, string uri, object @object)
+        {
+            string content = JsonSerializer.Serialize(@object, s_jsonSerializerOptions);
+            return await http.PostAsync(uri, new StringContent(content, Encoding.UTF8, "application/json"));
+        }
+
+        public static async Task<HttpResponseMessage> PutAsJsonAsync(this HttpClient http, string uri, object @object)
+        {
+            string content = JsonSerializer.Serialize(@object, s_jsonSerializerOptions);
+            return await http.PutAsync(uri, new StringContent(content, Encoding.UTF8, "application/json"));
+        }
+    }
+}

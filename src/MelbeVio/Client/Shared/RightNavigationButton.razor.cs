@@ -1,0 +1,109 @@
+using System;
+using System.Threading.Tasks;
+
+using MelbeVio.Client.Services;
+
+using CurrieTechnologies.Razor.Vibration;
+
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
+using Microsoft.JSInterop;
+
+namespace MelbeVio.Client.Shared
+{
+    /// <summary>
+    /// Header icon button that swaps itself for a Spinner while its click action runs, so the
+    /// action cannot be started twice from the same button.
+    /// </summary>
+    public class RightNavigationActionItem : ComponentBase
+    {
+        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        {
+            // While executing, the clickable div is not rendered at all, so no further clicks can
+            // reach OnClick until the action finishes.
+            if (IsExecuting)
+            {
+                __builder.OpenComponent<MelbeVio.Client.Shared.Spinner>(0);
+                __builder.CloseComponent();
+            }
+            else
+            {
+                __builder.OpenElement(1, "div");
+                __builder.AddAttribute<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(2, "onclick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () => {
+                  await OnClick();
+                }));
+                __builder.AddAttribute(3, "class", "headerButton");
+                __builder.OpenElement(4, "ion-icon");
+                __builder.AddAttribute(5, "class", IconColor);
+                __builder.AddAttribute(6, "name", Icon);
+                __builder.CloseElement();
+                __builder.CloseElement();
+            }
+        }
+        [Parameter]
+        public string Icon { get; set; }
+
+        [Parameter]
+        public string IconColor { get; set; }
+
+        [Parameter]
+        public Func<Task> OnClickFunction { get; set; }
+        /// <summary>
+        /// Set only by OnClick; a parent that sets it bypasses the guard and the finally block will
+        /// reset it after the next click.
+        /// </summary>
+        public bool IsExecuting { get; set; } = false;
+        #region Parents
+
+        /// <summary>
+        /// Runs the supplied action once at a time; the finally block restores the icon even when
+        /// OnClickFunction throws, and the exception still propagates.
+        /// </summary>
+        private async Task OnClick()
+        {
+            try
+            {
+                // Guards against a second click landing before the first re-render removes the
+                // div.
+                if (IsExecuting)
+                {
+                    return;
+                }
+                IsExecuting = true;
+                // Re-render before awaiting so the spinner shows while the action is in progress.
+                StateHasChanged();
+                // OnClickFunction has no null check; a button rendered without it throws here, and
+                // the finally block still clears the spinner.
+                await OnClickFunction();
+            }
+            finally
+            {
+                IsExecuting = false;
+                StateHasChanged();
+            }
+            
+        }
+
+        #endregion
+        #region Services
+
+        [Inject]
+        private ToastService ToastService { get; set; }
+
+        [Inject]
+        private VibrationService VibrationService { get; set; }
+        [Inject]
+        private Blazored.LocalStorage.ILocalStorageService LocalStorage { get; set; }
+
+        [Inject]
+        private NavigationManager Navigation { get; set; }
+        [Inject]
+        private AppState AppState { get; set; }
+
+        [Inject]
+        private IWebAssemblyHostEnvironment HostEnvironment { get; set; }
+        #endregion
+    }
+}

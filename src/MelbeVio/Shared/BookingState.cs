@@ -1,0 +1,6 @@
+namespace MelbeVio.Shared;
+
+public enum BookingState
+{
+    CheckedIn = 0,
+}

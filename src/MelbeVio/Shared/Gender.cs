@@ -1,0 +1,7 @@
+namespace MelbeVio.Shared;
+
+public enum Gender
+{
+    Male = 0,
+    Female = 1,
+}

@@ -1,0 +1,7 @@
+namespace MelbeVio.Shared;
+
+public class PilotStatus
+{
+    public string FullName { get; set; } = "";
+    public bool Confirmed { get; set; }
+}

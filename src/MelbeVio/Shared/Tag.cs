@@ -1,0 +1,6 @@
+namespace MelbeVio.Shared;
+
+public class Tag
+{
+    public string Name { get; set; } = "";
+}

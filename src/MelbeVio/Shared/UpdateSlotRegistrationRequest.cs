@@ -1,0 +1,7 @@
+namespace MelbeVio.Shared;
+
+public class UpdateSlotRegistrationRequest
+{
+    public bool Approved { get; set; }
+    public SlotRegistrationRequestType Type { get; set; }
+}

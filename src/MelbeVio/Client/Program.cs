@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
 using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 
-using MelbeVio.Client.Helpers;
 using MelbeVio.Client;
 
 using Blazored.LocalStorage;
@@ -13,14 +12,11 @@ using MelbeVio.Client.Services;
 using MelbeVio.Client.Infrastructure;
 
 using MelbeVio.Shared.Security;
-using MelbeVio.Client.Services.ErrorHandling;
 using Blazor.Geolocation.WebAssembly;
 
 using CurrieTechnologies.Razor.Vibration;
 
-using MelbeVio.Shared.Enums;
 using Microsoft.Extensions.Logging;
-using MelbeVio.Shared.Models;
 using Syncfusion.Blazor;
 using Syncfusion.Licensing;
 

@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
-using MelbeVio.Client.Extensions;
 
 namespace MelbeVio.Client.Pages
 {
@@ -90,7 +89,7 @@ namespace MelbeVio.Client.Pages
                 content.AddAttribute(28, "class", "section full mt-2");
                 content.AddAttribute(29, "b-me9e9pfw50");
                 content.AddMarkupContent(30, "<div class=\"section-title\" b-me9e9pfw50>My requests</div>\n    ");
-                content.OpenComponent<SlotRegistrationRequests>(31);
+                content.OpenComponent<MelbeVio.Client.Components.SlotRegistrationRequests>(31);
                 content.CloseComponent();
                 content.CloseElement();
             }));

@@ -1,5 +1,4 @@
 using System.Net.Http.Json;
-using MelbeVio.Client.Extensions;
 using MelbeVio.Client.Services;
 using Microsoft.Extensions.Options;
 using System.Security.Claims;

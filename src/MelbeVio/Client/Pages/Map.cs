@@ -15,6 +15,7 @@ using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
 using Microsoft.JSInterop;
 using TimeToFly.Blazor.Leaflet;
 using TimeToFly.Blazor.Leaflet.Models;
+using Blazor.Geolocation.WebAssembly;
 
 namespace MelbeVio.Client.Pages;
 
@@ -167,12 +168,15 @@ public class Map : ComponentBase, IDisposable
 
     /// <summary>
     /// The wake lock is released only if it was acquired; on unsupported browsers _wakeLock stays
-    /// null and is passed as is.
+    /// null and there is nothing to release.
     /// </summary>
     public async void Dispose()
     {
         // Stops the browser watch so JavaScript no longer calls back into this disposed component.
         GeolocationService.ClearWatch(_watchId);
-        await WakeLockInterops.ReleaseWakeLock(_wakeLock!);
+        if (_wakeLock != null)
+        {
+            await WakeLockInterops.ReleaseWakeLock(_wakeLock);
+        }
     }
 }

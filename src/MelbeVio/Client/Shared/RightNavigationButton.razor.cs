@@ -17,7 +17,7 @@ namespace MelbeVio.Client.Shared
     /// Header icon button that swaps itself for a Spinner while its click action runs, so the
     /// action cannot be started twice from the same button.
     /// </summary>
-    public class RightNavigationActionItem : ComponentBase
+    public class RightNavigationButton : ComponentBase
     {
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {

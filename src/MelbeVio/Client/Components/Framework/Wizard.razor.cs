@@ -39,10 +39,12 @@ public partial class Wizard
 
     [Parameter] public EventCallback OnFinish { get; set; }
 
+    [Parameter] public EventCallback OnCompleted { get; set; }
+
     /// <summary>
     /// The currently active step.
     /// </summary>
-    public WizardStep ActiveStep { get; private set; }
+    [Parameter] public WizardStep ActiveStep { get; set; }
 
     /// <summary>
     /// Sets the currently active step.
@@ -88,6 +90,20 @@ public partial class Wizard
         {
             OnFinish.InvokeAsync();
         }
+    }
+
+    public async Task Next()
+    {
+        // On the last step nothing advances; completion is signalled and ActiveStep stays put,
+        // so a later Next call fires OnCompleted again.
+        if (ActiveStep == Steps.Last())
+        {
+            await OnCompleted.InvokeAsync();
+            return;
+        }
+
+        // Advances by position in registration order.
+        SetActiveStep(Steps[Steps.IndexOf(ActiveStep) + 1]);
     }
 
     /// <summary>

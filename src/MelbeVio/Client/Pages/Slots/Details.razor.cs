@@ -12,6 +12,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
 using System.Security.Claims;
+using System.Net.Http.Json;
 
 namespace MelbeVio.Client.Pages.Slots;
 

@@ -1,0 +1,10 @@
+using Microsoft.AspNetCore.Components;
+
+namespace MelbeVio.Client.Components.Framework;
+
+public partial class ModalBody
+{
+    [Parameter] public RenderFragment ChildContent { get; set; }
+
+    [Parameter] public string Class { get; set; }
+}

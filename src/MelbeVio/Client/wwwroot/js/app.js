@@ -98,7 +98,7 @@ window.webPushBlazor = {
             });
         }
         const json = subscription.toJSON();
-        return { endpoint: json.endpoint, p256dh: json.keys.p256dh, auth: json.keys.auth };
+        return { url: json.endpoint, p256dh: json.keys.p256dh, auth: json.keys.auth };
     },
 
     setBadgeNumber: count => navigator.setAppBadge?.(count),

@@ -1,0 +1,53 @@
+using Bunit;
+using MelbeVio.Client.Components;
+using MelbeVio.Client.Services;
+using MelbeVio.Client.Shared;
+using MelbeVio.Server;
+using MelbeVio.Shared;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace MelbeVio.Tests;
+
+public class LayoutTests : AppTest
+{
+    [Fact]
+    public void OnboardingSavesEachValidStepThenCloses()
+    {
+        SignIn("pilot.c");
+        var layout = Render<MainLayout>(p => p.Add(x => x.Body, "page"));
+        layout.WaitForElement("#onBoardingOverlay #street");
+        layout.Submit("#street");
+        Assert.DoesNotContain("PUT /api/users/address", Requests);
+        layout.Enter("#street", "Dorfweg 4");
+        layout.Enter("#zip", "3800");
+        layout.Enter("#city", "Matten");
+        layout.Enter("#country", "Switzerland");
+        layout.Submit("#street");
+        layout.Enter("#phoneNumber", "+41 79 100 00 06");
+        layout.Enter("#onBoardingOverlay select", "Male");
+        layout.Submit("#phoneNumber");
+        layout.WaitForAssertion(() => Assert.Empty(layout.FindAll("#onBoardingOverlay")));
+        Assert.Equal(("Matten", "+41 79 100 00 06", Gender.Male), Read(s => (User.User.Address!.City, User.User.PhoneNumber, User.User.Gender)));
+    }
+
+    [Theory]
+    [InlineData("pilot.b", 1)]
+    [InlineData("pilot.a", 0)]
+    public void BetaUsersSeeTheRibbon(string userName, int ribbons)
+    {
+        SignIn(userName);
+        var layout = Render<MainLayout>(p => p.Add(x => x.Body, "page"));
+        Assert.Equal(ribbons, layout.FindAll(".cr").Count(x => x.TextContent == "BETA"));
+    }
+
+    [Fact]
+    public void ListsReloadWhenDataChanged()
+    {
+        SignIn("driver");
+        var list = Render<SlotList>(p => p.Add(x => x.Date, DataStore.Today));
+        list.WaitForAssertion(() => Assert.Equal(3, list.FindAll(".slot-time").Count));
+        Store.Write(() => Store.Slots.Add(new Slot(TimeSpan.FromHours(16)) { Id = Guid.NewGuid(), Date = DataStore.Today }));
+        list.InvokeAsync(Services.GetRequiredService<AppState>().DataChanged);
+        list.WaitForAssertion(() => Assert.Equal("16:00", list.FindAll(".slot-time").Last().TextContent));
+    }
+}

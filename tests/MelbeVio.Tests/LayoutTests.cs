@@ -15,13 +15,13 @@ public class LayoutTests : AppTest
     {
         SignIn("pilot.c");
         var layout = Render<MainLayout>(p => p.Add(x => x.Body, "page"));
-        layout.WaitForElement("#onBoardingOverlay #street");
+        // The wizard shows the stored address once it has loaded; only then is the form the user's.
+        layout.WaitForAssertion(() => Assert.Equal("Switzerland", layout.Find("#onBoardingOverlay #country").GetAttribute("value")));
         layout.Submit("#street");
         Assert.DoesNotContain("PUT /api/users/address", Requests);
         layout.Enter("#street", "Dorfweg 4");
         layout.Enter("#zip", "3800");
         layout.Enter("#city", "Matten");
-        layout.Enter("#country", "Switzerland");
         layout.Submit("#street");
         layout.Enter("#phoneNumber", "+41 79 100 00 06");
         layout.Enter("#onBoardingOverlay select", "Male");

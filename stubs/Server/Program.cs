@@ -38,7 +38,7 @@ api.MapPilotEndpoints();
 api.MapDocumentEndpoints();
 app.MapServicePages();
 
-// Deep links get the client; paths of the API, the sign-in and the hub do not.
-app.MapFallbackToFile("{*path:regex(^(?!(api|connect|hubs|_configuration|account)(/|$)).*$):nonfile}", "index.html");
+// Deep links get the client (the page /account too); paths of the API, the sign-in and the hub do not.
+app.MapFallbackToFile("{*path:regex(^(?!((api|connect|hubs|_configuration)(/|$)|account/)).*$):nonfile}", "index.html");
 
 app.Run();

@@ -16,9 +16,6 @@ namespace MelbeVio.Server.Endpoints;
 
 public static class DocumentEndpoints
 {
-    // Statuses that count as a flight on the invoice.
-    private static readonly SlotStatus[] Flown = { SlotStatus.Completed, SlotStatus.DoubleAirTime, SlotStatus.PaidNoShow };
-
     // One-time values of the calendar consent links → the user and the time the value expires.
     private static readonly ConcurrentDictionary<string, (string UserId, DateTime Expires)> ConsentStates = new();
 
@@ -172,7 +169,7 @@ public static class DocumentEndpoints
     private static List<(DateTime Date, TimeSpan Time, SlotStatus Status)> Flights(DataStore store, string? pilotId, DateTime? month)
     {
         return store.Read(() => (from registration in store.Registrations
-                                 where registration.PilotId == pilotId && Flown.Contains(registration.Status)
+                                 where registration.PilotId == pilotId && PilotEndpoints.Flown.Contains(registration.Status)
                                  join slot in store.Slots on registration.SlotId equals slot.Id
                                  where month == null || (slot.Date.Year == month.Value.Year && slot.Date.Month == month.Value.Month)
                                  orderby slot.Date, slot.Time

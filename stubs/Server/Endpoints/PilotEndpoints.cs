@@ -9,7 +9,7 @@ public static class PilotEndpoints
     private static readonly string[] DeskRoles = [nameof(Role.Desk), nameof(Role.Admin)];
 
     // Flown as the Logbook colours it green: Confirmed (= Completed), DoubleAirTime and PaidNoShow; every other status is red.
-    private static readonly SlotStatus[] Flown = [SlotStatus.Completed, SlotStatus.DoubleAirTime, SlotStatus.PaidNoShow];
+    internal static readonly SlotStatus[] Flown = [SlotStatus.Completed, SlotStatus.DoubleAirTime, SlotStatus.PaidNoShow];
 
     /// <summary>Maps this group's endpoints on the /api group, which already requires a valid access token.</summary>
     public static void MapPilotEndpoints(this IEndpointRouteBuilder api)

@@ -1,4 +1,5 @@
 using Bunit;
+using MelbeVio.Client;
 using MelbeVio.Client.Components;
 using MelbeVio.Client.Pages;
 using MelbeVio.Client.Shared;
@@ -22,6 +23,20 @@ public class DayTests : AppTest
         day.WaitForAssertion(() => Assert.Equal(["09:00", "14:00"], day.FindAll(".slot-time").Select(x => x.TextContent)));
         Assert.Contains(JSInterop.Invocations["localStorage.setItem"], x => x.Arguments[0] as string == "selectedDate_Day"
             && ((string)x.Arguments[1]!).StartsWith($"\"{Today.AddDays(3):yyyy-MM-dd}"));
+    }
+
+    [Fact]
+    public void DayLinkWithoutADateShowsTheStoredDayWithTheDesksActions()
+    {
+        SignIn("desk");
+        var stored = JSInterop.Setup<string>("localStorage.getItem", "selectedDate_Day");
+        Navigation.NavigateTo($"/day/{Today.AddDays(-1):yyyy-MM-dd}");
+        var app = Render<App>();
+        app.WaitForAssertion(() => Assert.Equal($"{Today.AddDays(-1):yyyy-MM-dd}", app.Find("input[type=date]").GetAttribute("value")));
+        app.InvokeAsync(() => Navigation.NavigateTo("/day"));
+        stored.SetResult($"\"{Today:yyyy-MM-dd}T00:00:00\"");
+        app.WaitForAssertion(() => Assert.Equal($"{Today:yyyy-MM-dd}", app.Find("input[type=date]").GetAttribute("value")));
+        app.WaitForAssertion(() => Assert.Equal("Update Slot Statuses Set Lead Pilot Update Pilots", app.Find(".appHeader .dropdown-menu").Text()));
     }
 
     [Fact]

@@ -95,7 +95,7 @@ public static class SlotEndpoints
             }
             var someDays = request.SignInTime == SignInTime.SomeDays;
             // The dates' wall-clock part as sent, whatever the offset.
-            var dates = (request.Date is { } date ? request.Dates.Append(date) : request.Dates).Select(x => x.DateTime.Date).ToHashSet();
+            var dates = request.Dates.Select(x => x.DateTime.Date).ToHashSet();
             store.Write(() =>
             {
                 foreach (var slot in store.Slots.Where(x => dates.Contains(x.Date)))
@@ -414,7 +414,6 @@ public static class SlotEndpoints
     {
         public SignInTime SignInTime { get; set; }
         public DateTimeOffset[] Dates { get; set; } = [];
-        public DateTimeOffset? Date { get; set; }
         public List<Guid> SlotIds { get; set; } = new();
         public bool OnRequest { get; set; }
     }

@@ -371,8 +371,9 @@ public class Day : ComponentBase
 
   /// <summary>
   /// The authentication state is awaited first because UpdateHeaderActions reads the user's roles.
+  /// Runs on every parameter change, as the router reuses the page when only the route date changes.
   /// </summary>
-  protected override async Task OnInitializedAsync()
+  protected override async Task OnParametersSetAsync()
   {
     User = (await AuthenticationStateTask).User;
 

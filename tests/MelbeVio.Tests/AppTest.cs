@@ -126,6 +126,14 @@ public abstract class AppTest : BunitContext
         });
     }
 
+    /// <summary>The toasts shown from now on.</summary>
+    protected List<string> Toasts()
+    {
+        var toasts = new List<string>();
+        Services.GetRequiredService<ToastService>().OnShow += toasts.Add;
+        return toasts;
+    }
+
     /// <summary>Asserts that the modal whose text contains <paramref name="text"/> was opened (JS modalShow with its id).</summary>
     protected void AssertOpened<T>(IRenderedComponent<T> cut, string text) where T : IComponent
     {

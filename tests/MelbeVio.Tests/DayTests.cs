@@ -48,6 +48,16 @@ public class DayTests : AppTest
     }
 
     [Fact]
+    public void HidesTheTagsWhenTheDateGoesAway()
+    {
+        SignIn("desk");
+        var tags = Render<TagList>(p => p.Add(x => x.Date, Today));
+        tags.WaitForAssertion(() => Assert.NotEmpty(tags.FindAll(".badge-tag")));
+        tags.Render(p => p.Add(x => x.Date, (DateTime?)null));
+        Assert.Empty(tags.FindAll(".badge-tag"));
+    }
+
+    [Fact]
     public void DeskAddsATag()
     {
         SignIn("desk");
@@ -105,6 +115,24 @@ public class DayTests : AppTest
         page.WaitForAssertion(() => Assert.Equal("On request", page.Find(".badge-onrequest").TextContent));
         page.Enter($"#signed-in-{slot.Id}", true);
         Eventually(() => Assert.Contains(RegistrationsOf(Today), x => x.PilotId == tim.Id && x.SlotId == slot.Id));
+    }
+
+    [Fact]
+    public void DeskIsToldWhenASignInIsRefusedAndSeesTheStoredOnes()
+    {
+        SignIn("desk");
+        var toasts = Toasts();
+        var tim = Store.FindAccount("pilot.c")!;
+        var slot = SlotsOf(Today).Single(x => x.Time.Hours == 11);
+        var page = RenderBelow<AppHeader, Day>(("SelectedDate", (DateTime?)Today));
+        page.Tap("Update Pilots");
+        page.Enter("select#pilot", tim.Id, 1);
+        page.WaitForElement($"#signed-in-{slot.Id}");
+        // Tim's account is removed meanwhile.
+        Store.Write(() => Store.Accounts.Remove(tim));
+        page.Enter($"#signed-in-{slot.Id}", true);
+        page.WaitForAssertion(() => Assert.Equal(["Failed to update the pilot's slot."], toasts));
+        Eventually(() => Assert.Equal(2, Requests.Count(x => x.StartsWith($"GET /api/slotregistrations?pilotId={tim.Id}"))));
     }
 
     private List<Slot> SlotsOf(DateTime date) => Read(s => s.Slots.Where(x => x.Date == date).ToList());

@@ -84,13 +84,15 @@ public class InfrastructureTests : AppTest
     }
 
     [Fact]
-    public async Task GetFromJsonGivesDefaultOn404()
+    public async Task GetFromJsonGivesDefaultOn404AndThrowsOnOtherErrors()
     {
         SignIn("pilot.a");
         var http = Services.GetRequiredService<HttpClient>();
         var id = Read(s => s.Slots.First(x => x.Date == DataStore.Today).Id);
         Assert.Null(await HttpClientExtensions.GetFromJsonAsync<Slot>(http, $"api/slots/{Guid.NewGuid()}"));
         Assert.Equal(id, (await HttpClientExtensions.GetFromJsonAsync<Slot>(http, $"api/slots/{id}")).Id);
+        // Tomorrow's pilots are the desk's: a pilot is refused.
+        await Assert.ThrowsAsync<HttpRequestException>(() => HttpClientExtensions.GetFromJsonAsync<List<PilotStatus>>(http, "api/slotregistrations/tomorrow"));
     }
 
     private static JsonElement Json(string json) => JsonSerializer.Deserialize<JsonElement>(json);

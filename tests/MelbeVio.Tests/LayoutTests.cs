@@ -50,4 +50,35 @@ public class LayoutTests : AppTest
         list.InvokeAsync(Services.GetRequiredService<AppState>().DataChanged);
         list.WaitForAssertion(() => Assert.Equal("16:00", list.FindAll(".slot-time").Last().TextContent));
     }
+
+    [Fact]
+    public void ListsKeepTheirRowsWhenAReloadFails()
+    {
+        SignIn("desk");
+        var lists = Render(builder =>
+        {
+            builder.OpenComponent<SlotList>(0);
+            builder.AddComponentParameter(1, "Date", (DateTime?)DataStore.Today);
+            builder.CloseComponent();
+            builder.OpenComponent<PilotList>(2);
+            builder.AddComponentParameter(3, "SlotId", Read(s => s.Slots.First(x => x.Date == DataStore.Today).Id));
+            builder.CloseComponent();
+            builder.OpenComponent<TomorrowsPilots>(4);
+            builder.CloseComponent();
+            builder.OpenComponent<OpenTasks>(5);
+            builder.CloseComponent();
+            builder.OpenComponent<BookingList>(6);
+            builder.AddComponentParameter(7, "SlotId", Read(s => s.Slots.First(x => x.Date == DataStore.Today).Id));
+            builder.CloseComponent();
+        });
+        lists.WaitForAssertion(() => Assert.Empty(lists.FindAll(".spinner")));
+        var (markup, requests) = (lists.Markup, Requests.Count);
+        // The desk's account is removed meanwhile, so every reload is refused. Raised from the test's own
+        // thread, as the hub does, so xunit fails the test if a handler lets the error escape.
+        Store.Write(() => Store.Accounts.Remove(User));
+        Services.GetRequiredService<AppState>().DataChanged();
+        Eventually(() => Assert.Equal(requests + 5, Requests.Count));
+        Thread.Sleep(300);
+        Assert.Equal(markup, lists.Markup);
+    }
 }

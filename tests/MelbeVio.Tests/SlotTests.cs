@@ -49,13 +49,21 @@ public class SlotTests : AppTest
     {
         SignIn("driver");
         var list = Render<BookingList>(p => p.Add(x => x.SlotId, Slot(Today, 11).Id));
-        list.WaitForElement("li.swipe-container");
-        await list.InvokeAsync(() => list.Find("li").TouchStart(new TouchEventArgs { TargetTouches = [new TouchPoint { ClientX = 20 }] }));
-        await list.InvokeAsync(() => list.Find("li").TouchMove(new TouchEventArgs { ChangedTouches = [new TouchPoint { ClientX = 250 }] }));
-        list.WaitForAssertion(() => Assert.NotNull(list.Find(".action.left.active")));
-        await list.InvokeAsync(() => list.Find("li").TouchEnd(new TouchEventArgs { ChangedTouches = [new TouchPoint { ClientX = 250 }] }));
-        list.Tap("Yes", "Check-In");
+        await SwipeRightAndConfirm(list);
         Eventually(() => Assert.Equal(BookingState.CheckedIn, Read(s => s.Bookings.Single(x => x.Booking.Name == "Noah Keller").Booking.State)));
+    }
+
+    [Fact]
+    public async Task DriverIsToldWhenACheckInIsRefused()
+    {
+        SignIn("driver");
+        var toasts = Toasts();
+        var list = Render<BookingList>(p => p.Add(x => x.SlotId, Slot(Today, 11).Id));
+        list.WaitForElement("li.swipe-container");
+        // The booking is cancelled meanwhile.
+        Store.Write(() => Store.Bookings.RemoveAll(x => x.Booking.Name == "Noah Keller"));
+        await SwipeRightAndConfirm(list);
+        list.WaitForAssertion(() => Assert.Equal(["Failed to check in."], toasts));
     }
 
     [Fact]
@@ -80,6 +88,20 @@ public class SlotTests : AppTest
     }
 
     [Fact]
+    public void DeskIsToldWhenAFlightStatusIsRefused()
+    {
+        SignIn("desk");
+        var toasts = Toasts();
+        var slot = Slot(Today, 9);
+        var list = Render<PilotList>(p => p.Add(x => x.SlotId, slot.Id).Add(x => x.OnClickEnabled, true));
+        list.Tap("Jonas Weber");
+        // Jonas approves his flight meanwhile; only an Admin may change it now.
+        Store.Write(() => Store.Registrations.Single(x => x.SlotId == slot.Id && x.PilotId == Store.FindAccount("pilot.b")!.Id).ApprovedAt = DataStore.Now);
+        list.Tap("Double air time", "Unpaid no show");
+        list.WaitForAssertion(() => Assert.Equal(["Failed to set the status."], toasts));
+    }
+
+    [Fact]
     public void DeskIsToldAnApprovedSlotCannotChange()
     {
         SignIn("desk");
@@ -97,6 +119,16 @@ public class SlotTests : AppTest
         page.WaitForElement(".right .headerButton").Click();
         page.Tap("No pax", "Set status to?");
         Eventually(() => Assert.All(Read(s => s.Registrations.Where(x => x.SlotId == slot.Id).ToList()), x => Assert.Equal(SlotStatus.NoPax, x.Status)));
+    }
+
+    private static async Task SwipeRightAndConfirm(IRenderedComponent<BookingList> list)
+    {
+        list.WaitForElement("li.swipe-container");
+        await list.InvokeAsync(() => list.Find("li").TouchStart(new TouchEventArgs { TargetTouches = [new TouchPoint { ClientX = 20 }] }));
+        await list.InvokeAsync(() => list.Find("li").TouchMove(new TouchEventArgs { ChangedTouches = [new TouchPoint { ClientX = 250 }] }));
+        list.WaitForAssertion(() => Assert.NotNull(list.Find(".action.left.active")));
+        await list.InvokeAsync(() => list.Find("li").TouchEnd(new TouchEventArgs { ChangedTouches = [new TouchPoint { ClientX = 250 }] }));
+        list.Tap("Yes", "Check-In");
     }
 
     private Slot Slot(DateTime date, int hour) => Read(s => s.Slots.Single(x => x.Date == date && x.Time.Hours == hour));

@@ -13,10 +13,13 @@ namespace MelbeVio.Client
 
         public static async Task<T> GetFromJsonAsync<T>(this HttpClient http, string uri)
         {
-            HttpResponseMessage response = await http.GetAsync(uri);
+            using HttpResponseMessage response = await http.GetAsync(uri);
 
             if (response.StatusCode == HttpStatusCode.NotFound)
                 return default!;
+
+            // Any other error status throws here; its body is not the requested type.
+            response.EnsureSuccessStatusCode();
 
             string content = await response.Content.ReadAsStringAsync();
             var result = JsonSerializer.Deserialize<T>(content, s_jsonSerializerOptions);

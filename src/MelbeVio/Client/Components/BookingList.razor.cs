@@ -35,11 +35,19 @@ public partial class BookingList : DataComponent
     }
 
     /// <summary>
-    /// async void: an exception thrown by Load here is not awaited by the caller.
+    /// async void: an exception thrown by Load here is not awaited by the caller, so it is caught
+    /// here and the list stays as it was.
     /// </summary>
     public async override void OnNotifyDataChanged(object sender, EventArgs eventArgs)
     {
-        await Load();
+        try
+        {
+            await Load();
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine(ex.Message);
+        }
     }
 
     private async Task Load()
@@ -144,7 +152,11 @@ public partial class BookingList : DataComponent
     {
         try
         {
-            await Http.PostAsync($"api/bookings/{SelectedBookingId}/checkin", null);
+            var response = await Http.PostAsync($"api/bookings/{SelectedBookingId}/checkin", null);
+            if (!response.IsSuccessStatusCode)
+            {
+                ToastService.ShowToast("Failed to check in.");
+            }
         }
         finally
         {

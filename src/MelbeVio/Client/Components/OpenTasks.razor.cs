@@ -197,21 +197,28 @@ namespace MelbeVio.Client.Components
 
         /// <summary>
         /// This is async void because it is an event handler. Exceptions thrown from LoadData here
-        /// are not observed by any caller. StateHasChanged is needed because the reload is not
-        /// triggered by a Blazor UI event.
+        /// are not observed by any caller, so they are caught and the list stays as it was.
+        /// StateHasChanged is needed because the reload is not triggered by a Blazor UI event.
         /// </summary>
         public override async void OnNotifyDataChanged(object sender, EventArgs eventArgs)
         {
-            await LoadData();
-            StateHasChanged();
+            try
+            {
+                await LoadData();
+                StateHasChanged();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
         }
 
         private async Task LoadData()
         {
-            // The list is replaced before the awaits, so the render shows the empty state rather
-            // than the spinner while a reload is in flight. Rows are added as each request
-            // finishes, so a render during loading can show a partial list.
-            _openTasks = new List<TaskListItem>();
+            // Rows are collected in a list of this load's own and shown once both requests have
+            // finished, so the spinner shows until the first load is done, a reload keeps the
+            // previous rows meanwhile, and overlapping loads never add to the same list.
+            var openTaskItems = new List<TaskListItem>();
             var openTasks = await Http.GetFromJsonAsync<List<OpenTask>>("api/tasks/open");
             // Only Admin and Desk users fetch pending slot requests. Other users see only the
             // general open tasks, none of which are Confirm rows built here.
@@ -231,7 +238,7 @@ namespace MelbeVio.Client.Components
                         // rather than to a single request. Description takes the name from the
                         // pilot's first request of any day, which assumes all of a pilot's
                         // requests share one Fullname.
-                        _openTasks.Add(new TaskListItem
+                        openTaskItems.Add(new TaskListItem
                         {
                             Type = TaskType.Confirm,
                             Id = group.Key,
@@ -247,13 +254,14 @@ namespace MelbeVio.Client.Components
             // neither, so the nulls are never dereferenced.
             foreach (var task in openTasks)
             {
-                _openTasks.Add(new TaskListItem
+                openTaskItems.Add(new TaskListItem
                 {
                     Type = task.Type,
                     Description = task.Description,
                     Date = task.Date
                 });
             }
+            _openTasks = openTaskItems;
         }
 
 

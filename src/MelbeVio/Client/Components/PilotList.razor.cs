@@ -386,12 +386,19 @@ public class PilotList : DataComponent
     }
 
     /// <summary>
-    /// This is async void because it is an event-handler override, so an exception from Load is not
-    /// observed by the caller.
+    /// This is async void because it is an event-handler override, so an exception from Load is
+    /// caught here; the list stays as it was.
     /// </summary>
     public override async void OnNotifyDataChanged(object sender, EventArgs eventArgs)
     {
-        await Load();
+        try
+        {
+            await Load();
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine(ex.Message);
+        }
     }
 
 
@@ -411,10 +418,15 @@ public class PilotList : DataComponent
     /// </summary>
     private async Task SetSlotRegistrationStatus(SlotStatus status)
     {
-        await Http.PutAsJsonAsync($"api/slots/{SlotId}/{status}/{SelectedPilotId}", (object)null);
+        var response = await Http.PutAsJsonAsync($"api/slots/{SlotId}/{status}/{SelectedPilotId}", (object)null);
         // The selection is cleared after the request has been awaited. The list is not reloaded
         // here, so it changes only on the next load or data-change notice.
         SelectedPilotId = null;
+
+        if (!response.IsSuccessStatusCode)
+        {
+            ToastService.ShowToast("Failed to set the status.");
+        }
     }
 
     /// <summary>

@@ -55,11 +55,18 @@ public partial class SlotList : DataComponent
 
     /// <summary>
     /// async void, because this overrides the event handler signature; an exception thrown by Load
-    /// here cannot be awaited by the caller.
+    /// here cannot be awaited by the caller, so it is caught and the list stays as it was.
     /// </summary>
     public override async void OnNotifyDataChanged(object sender, EventArgs eventArgs)
     {
-        await Load();
+        try
+        {
+            await Load();
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine(ex.Message);
+        }
     }
 
     private void HandleClick(MouseEventArgs t, Guid slotId)

@@ -287,12 +287,20 @@ public class Statistics : DataComponent
 
   /// <summary>
   /// This is a plain event handler, not an EventCallback, so no automatic render follows it.
-  /// StateHasChanged pushes the refetched data to the UI.
+  /// StateHasChanged pushes the refetched data to the UI. A failed fetch is caught here, as no
+  /// caller awaits this, and the statistics stay as they were.
   /// </summary>
   public override async void OnNotifyDataChanged(object sender, EventArgs eventArgs)
   {
-    statistics = await Http.GetFromJsonAsync<FlightStatisticV2>("api/flights/stats");
-    StateHasChanged();
+    try
+    {
+      statistics = await Http.GetFromJsonAsync<FlightStatisticV2>("api/flights/stats");
+      StateHasChanged();
+    }
+    catch (Exception ex)
+    {
+      Console.WriteLine(ex.Message);
+    }
   }
 
   private async Task ConfirmWorkday()

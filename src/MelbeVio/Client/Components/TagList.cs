@@ -162,10 +162,13 @@ public class TagList : ComponentBase
 
     private async Task Load()
     {
-        // Without a date there is nothing to fetch, so Tags stays as it was and the tag row and
-        // add badge do not render.
+        // Without a date there is nothing to fetch; Tags is cleared, so the tag row and add badge
+        // do not render.
         if (!Date.HasValue)
+        {
+            Tags = null;
             return;
+        }
         // Clearing Tags first and rendering makes the tag row and add badge vanish while the new
         // date's tags load, so stale tags are never shown for another day.
         Tags = null;

@@ -82,14 +82,21 @@ public class TomorrowsPilots : DataComponent
 
     /// <summary>
     /// Override of a void event handler, so it must be async void; exceptions from the fetch cannot
-    /// be awaited by the caller.
+    /// be awaited by the caller and are caught here, leaving the list as it was.
     /// </summary>
     public override async void OnNotifyDataChanged(object sender, EventArgs eventArgs)
     {
-        _pilots = await Http.GetFromJsonAsync<List<PilotStatus>>("api/slotregistrations/tomorrow");
-        // Needed because this runs from an event rather than a Blazor lifecycle method, which
-        // would not rerender on its own.
-        StateHasChanged();
+        try
+        {
+            _pilots = await Http.GetFromJsonAsync<List<PilotStatus>>("api/slotregistrations/tomorrow");
+            // Needed because this runs from an event rather than a Blazor lifecycle method, which
+            // would not rerender on its own.
+            StateHasChanged();
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine(ex.Message);
+        }
     }
 
     /// <summary>

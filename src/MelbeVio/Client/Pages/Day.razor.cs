@@ -441,11 +441,12 @@ public class Day : ComponentBase
   /// </summary>
   private async Task OnSelectedDateChanged(DateTime? value)
   {
-    // A cleared input falls back to today without writing storage or rebuilding the header
-    // actions.
+    // A cleared input falls back to today without writing storage; the header actions are rebuilt
+    // for today.
     if (value is null)
     {
       SelectedDate = DateTime.Today;
+      UpdateHeaderActions();
       return;
     }
 
@@ -543,20 +544,28 @@ public class Day : ComponentBase
   }
 
   /// <summary>
-  /// The switch state is sent straight to the server without reloading. A checked switch adds the
-  /// registration and an unchecked one removes it.
+  /// The switch state is sent straight to the server. A checked switch adds the registration and an
+  /// unchecked one removes it; if the server refuses, the pilot's registrations are loaded again.
   /// </summary>
   private async void OnSignInSlotChanged(ChangeEventArgs args, Guid slotId)
   {
+    HttpResponseMessage response;
     // For a checkbox, the change event carries a bool value, which is what decides between adding
     // and removing.
     if (Convert.ToBoolean(args.Value))
     {
-      await Http.PostAsync($"/api/slotregistrations?pilotId={SelectedPilot}&slotId={slotId}", null);
+      response = await Http.PostAsync($"/api/slotregistrations?pilotId={SelectedPilot}&slotId={slotId}", null);
     }
     else
     {
-      await Http.DeleteAsync($"/api/slotregistrations?pilotId={SelectedPilot}&slotId={slotId}");
+      response = await Http.DeleteAsync($"/api/slotregistrations?pilotId={SelectedPilot}&slotId={slotId}");
+    }
+
+    if (!response.IsSuccessStatusCode)
+    {
+      ToastService.ShowToast("Failed to update the pilot's slot.");
+      await PilotChanged(SelectedPilot);
+      StateHasChanged();
     }
   }
 

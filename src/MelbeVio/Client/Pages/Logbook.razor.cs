@@ -214,6 +214,9 @@ namespace MelbeVio.Client.Pages
             StateHasChanged();
 
             var items = await Http.GetFromJsonAsync<List<Slot>>($"api/flights/{month}/{year}");
+            // An answer for a month that is no longer selected is dropped.
+            if (DateValue?.Month != month || DateValue?.Year != year)
+                return;
             // Grouping keys on the full Date value, so all slots with the same Date share one day
             // row; dictionary order follows the first appearance of each date in the response.
             var lookup = items.GroupBy(x => x.Date).ToDictionary(x => x.Key, x => x);

@@ -148,10 +148,13 @@ public class Map : ComponentBase, IDisposable
         Console.WriteLine($"The current position: {position.Coords.Latitude} {position.Coords.Longitude}");
 
         _position = position;
-        // Assumes the map has initialised and created _marker; a position arriving before that
-        // makes this dereference throw.
-        _marker!.Position = new LatLng((float)position.Coords.Latitude, (float)position.Coords.Longitude);
-        await LeafletInterops.UpdateShape(JsRuntime, _map!.Id, _marker!);
+        // A position can arrive before the map has initialised and created _marker; the marker is
+        // then moved by the next position.
+        if (_marker != null)
+        {
+            _marker.Position = new LatLng((float)position.Coords.Latitude, (float)position.Coords.Longitude);
+            await LeafletInterops.UpdateShape(JsRuntime, _map!.Id, _marker);
+        }
         // Posts the same object shown on screen, so the server receives the full coordinates and
         // timestamp as serialised JSON.
         await Http.PostAsJsonAsync("/api/map/updateposition", _position);

@@ -441,18 +441,26 @@ public class Profile : ComponentBase
 
     private async Task ChangePassword()
     {
-        var response = await Http.PostAsJsonAsync("/api/users/changepassword", _changePasswordModel);
-        // The model is replaced before the status check, so the three password fields are emptied
-        // on both success and failure. Passwords are not kept in memory after the attempt.
-        _changePasswordModel = new ChangePassword();
-
-        if (!response.IsSuccessStatusCode)
+        try
         {
-            ToastService.ShowToast("Failed to change password.");
-            return;
-        }
+            IsChangingPassword = true;
+            var response = await Http.PostAsJsonAsync("/api/users/changepassword", _changePasswordModel);
+            // The model is replaced before the status check, so the three password fields are emptied
+            // on both success and failure. Passwords are not kept in memory after the attempt.
+            _changePasswordModel = new ChangePassword();
 
-        ToastService.ShowToast("Your password has been changed.");
+            if (!response.IsSuccessStatusCode)
+            {
+                ToastService.ShowToast("Failed to change password.");
+                return;
+            }
+
+            ToastService.ShowToast("Your password has been changed.");
+        }
+        finally
+        {
+            IsChangingPassword = false;
+        }
     }
 
     private async Task RemoveLogin(string loginProvider, string providerKey)

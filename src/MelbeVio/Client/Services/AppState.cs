@@ -74,19 +74,17 @@ namespace MelbeVio.Client.Services
 
         private async void OnLocationChanged(object sender, LocationChangedEventArgs args)
         {
-            // The header is reset only when the URL actually differs. A repeated notification for
-            // the same location keeps the actions the page has already registered.
+            // The header is reset and the history grows only when the URL actually differs. A
+            // repeated notification for the same location keeps the actions the page has already
+            // registered.
             if (!_lastLocation.Equals(args.Location))
             {
                 _lastLocation = args.Location;
                 RightNavigationItems.Clear();
                 GoBackEnabled = false;
                 HeaderChanged?.Invoke(this, EventArgs.Empty);
+                _history.Push(args.Location);
             }
-
-            // This push happens even when the location is unchanged, so the same URL can sit on
-            // the stack twice in a row.
-            _history.Push(args.Location);
 
             await _jSRuntime.InvokeVoidAsync("removeBackdrop");
         }

@@ -46,14 +46,14 @@ namespace MelbeVio.Client.Services
         {
             // HttpClient has no DELETE helper that sends a body, so the request is built by hand
             // to carry the subscription as JSON.
-            HttpRequestMessage request = new HttpRequestMessage
+            using HttpRequestMessage request = new HttpRequestMessage
             {
                 Method = HttpMethod.Delete,
                 RequestUri = new Uri("/api/pushsubscription", UriKind.RelativeOrAbsolute),
                 Content = new StringContent(JsonSerializer.Serialize(pushSubscription), Encoding.UTF8, "application/json")
             };
 
-            await _httpClient.SendAsync(request);
+            using var response = await _httpClient.SendAsync(request);
             // This runs once the server call returns, whatever its status code. An exception from
             // SendAsync skips it.
             await _jsRuntime.InvokeVoidAsync($"{_BaseObjectContainer}.disablePermission");

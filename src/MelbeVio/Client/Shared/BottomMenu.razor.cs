@@ -89,5 +89,6 @@ public partial class BottomMenu : IDisposable
         // Unsubscribing matters because the storage service is a singleton and would otherwise
         // keep this component alive.
         LocalStorage.Changed -= LocalStorageChanged;
+        bottomMenuRef?.Dispose();
     }
 }

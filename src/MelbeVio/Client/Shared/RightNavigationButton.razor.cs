@@ -63,14 +63,15 @@ namespace MelbeVio.Client.Shared
         /// </summary>
         private async Task OnClick()
         {
+            // Guards against a second click landing before the first re-render removes the
+            // div. It stands outside the try, so a dropped click does not reach the finally block
+            // and clear the flag of the action still running.
+            if (IsExecuting)
+            {
+                return;
+            }
             try
             {
-                // Guards against a second click landing before the first re-render removes the
-                // div.
-                if (IsExecuting)
-                {
-                    return;
-                }
                 IsExecuting = true;
                 // Re-render before awaiting so the spinner shows while the action is in progress.
                 StateHasChanged();

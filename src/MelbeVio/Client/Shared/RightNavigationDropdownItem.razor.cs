@@ -64,14 +64,15 @@ namespace MelbeVio.Client.Shared
         /// </summary>
         private async Task OnClick()
         {
+            // Covers the gap between the first click and the re-render that hides the
+            // clickable div. It stands outside the try, so a dropped click does not reach the
+            // finally block and clear the flag of the action still running.
+            if (IsExecuting)
+            {
+                return;
+            }
             try
             {
-                // Covers the gap between the first click and the re-render that hides the
-                // clickable div.
-                if (IsExecuting)
-                {
-                    return;
-                }
                 IsExecuting = true;
                 // Render the spinner before awaiting the action, otherwise it would only appear
                 // after completion.

@@ -58,7 +58,7 @@ public class ActionSheet : ComponentBase
 
     // OnShow fires only after the sheet has been asked to open.
     if (OnShow.HasDelegate)
-      OnShow.InvokeAsync();
+      await OnShow.InvokeAsync();
 
     StateHasChanged();
 

@@ -76,10 +76,10 @@ public partial class Wizard
     private List<WizardStep> Steps { get; set; } = new();
 
     /// <summary>
-    /// On the last step this calls OnFinish instead of moving on. The returned task is not awaited,
-    /// so an exception from OnFinish is not seen here.
+    /// On the last step this calls OnFinish instead of moving on, and awaits it, so an exception
+    /// from OnFinish reaches the click that finished.
     /// </summary>
-    private void NextStep()
+    private async Task NextStep()
     {
         var currentStepIndex = Steps.IndexOf(ActiveStep);
         if (currentStepIndex < Steps.Count - 1)
@@ -88,7 +88,7 @@ public partial class Wizard
         }
         else
         {
-            OnFinish.InvokeAsync();
+            await OnFinish.InvokeAsync();
         }
     }
 

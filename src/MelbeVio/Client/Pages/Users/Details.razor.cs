@@ -76,9 +76,14 @@ namespace MelbeVio.Client.Pages.Users
         async Task RemoveUser(MouseEventArgs args)
         {
             RemoveUserButton.ChangeBusyState(true);
-            await Http.DeleteAsync("/api/users/" + user.Id);
+            var response = await Http.DeleteAsync("/api/users/" + user.Id);
 
             RemoveUserButton.ChangeBusyState(false);
+            if (!response.IsSuccessStatusCode)
+            {
+                ToastService.ShowToast("Failed to delete user.");
+                return;
+            }
             await RemoveUserActionSheet.Hide();
 
             // Waits briefly after hiding the sheet so it can close before the page navigates away.

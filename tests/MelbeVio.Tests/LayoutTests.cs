@@ -55,20 +55,21 @@ public class LayoutTests : AppTest
     public void ListsKeepTheirRowsWhenAReloadFails()
     {
         SignIn("desk");
+        var slotId = Read(s => s.Slots.First(x => x.Date == DataStore.Today).Id);
         var lists = Render(builder =>
         {
             builder.OpenComponent<SlotList>(0);
             builder.AddComponentParameter(1, "Date", (DateTime?)DataStore.Today);
             builder.CloseComponent();
             builder.OpenComponent<PilotList>(2);
-            builder.AddComponentParameter(3, "SlotId", Read(s => s.Slots.First(x => x.Date == DataStore.Today).Id));
+            builder.AddComponentParameter(3, "SlotId", slotId);
             builder.CloseComponent();
             builder.OpenComponent<TomorrowsPilots>(4);
             builder.CloseComponent();
             builder.OpenComponent<OpenTasks>(5);
             builder.CloseComponent();
             builder.OpenComponent<BookingList>(6);
-            builder.AddComponentParameter(7, "SlotId", Read(s => s.Slots.First(x => x.Date == DataStore.Today).Id));
+            builder.AddComponentParameter(7, "SlotId", slotId);
             builder.CloseComponent();
         });
         lists.WaitForAssertion(() => Assert.Empty(lists.FindAll(".spinner")));

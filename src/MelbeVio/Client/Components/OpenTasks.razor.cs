@@ -215,7 +215,7 @@ namespace MelbeVio.Client.Components
 
         private async Task LoadData()
         {
-            // Rows are collected in a list of this load's own and shown once both requests have
+            // Rows are collected in a list of this load's own and shown once its requests have
             // finished, so the spinner shows until the first load is done, a reload keeps the
             // previous rows meanwhile, and overlapping loads never add to the same list.
             var openTaskItems = new List<TaskListItem>();

@@ -53,7 +53,7 @@ public class DataStore
     public List<SlotBooking> Bookings { get; } = new();
     // Date → pilot id.
     public Dictionary<DateTime, string> LeadPilots { get; } = new();
-    // Workdays a pilot confirmed (R5).
+    // Workdays a pilot confirmed.
     public HashSet<(string PilotId, DateTime Date)> Confirmations { get; } = new();
     public List<UserPushSubscription> PushSubscriptions { get; } = new();
     // User id → calendar setting, and → calendars of the linked account.

@@ -14,18 +14,18 @@ public static class PilotEndpoints
     /// <summary>Maps this group's endpoints on the /api group, which already requires a valid access token.</summary>
     public static void MapPilotEndpoints(this IEndpointRouteBuilder api)
     {
-        // P1, P4: id → name of the pilots, and of the lead-pilot candidates.
+        // Id → name of the pilots, and of the lead-pilot candidates.
         api.MapGet("pilots", (DataStore store) => store.Read(() => Names(store, nameof(Role.Pilot))))
             .RequireAuthorization(policy => policy.RequireRole(DeskRoles));
         api.MapGet("pilots/leads", (DateTime date, DataStore store) => store.Read(() => Names(store, nameof(Role.LeadPilot))))
             .RequireAuthorization(policy => policy.RequireRole(DeskRoles));
 
-        // P2: the day's lead pilot id as raw text (read with GetStringAsync), empty when none.
+        // The day's lead pilot id as raw text (read with GetStringAsync), empty when none.
         api.MapGet("pilots/lead", (DateTime date, DataStore store) =>
             Results.Text(store.Read(() => store.LeadPilots.GetValueOrDefault(date.Date)) ?? "", "text/plain"))
             .RequireAuthorization(policy => policy.RequireRole(DeskRoles));
 
-        // P3: sets the day's lead pilot (an empty pilotId clears it); the slot lists give the lead the top priority.
+        // Sets the day's lead pilot (an empty pilotId clears it); the slot lists give the lead the top priority.
         api.MapPost("pilots/lead", (DateTime date, string? pilotId, DataStore store) =>
         {
             if (string.IsNullOrEmpty(pilotId))
@@ -41,7 +41,7 @@ public static class PilotEndpoints
             return Results.Ok();
         }).RequireAuthorization(policy => policy.RequireRole(DeskRoles));
 
-        // B1: one booking; the computed total is the sum of the passengers' costs, the amount due what the receipt lacks of it.
+        // One booking; the computed total is the sum of the passengers' costs, the amount due what the receipt lacks of it.
         api.MapGet("bookings/{id:guid}", (Guid id, DataStore store) => store.Read(() =>
         {
             if (store.Bookings.FirstOrDefault(x => x.Booking.Id == id) is not { } item)
@@ -54,7 +54,7 @@ public static class PilotEndpoints
             return Results.Ok(booking);
         })).RequireAuthorization("CanViewBookingDetails");
 
-        // B2: checks the booking in.
+        // Checks the booking in.
         api.MapPost("bookings/{id:guid}/checkin", (Guid id, DataStore store) =>
         {
             var booking = store.Read(() => store.Bookings.FirstOrDefault(x => x.Booking.Id == id)?.Booking);
@@ -66,7 +66,7 @@ public static class PilotEndpoints
             return Results.Ok();
         }).RequireAuthorization("CanCheckInPassengers");
 
-        // T1: the days still to handle, per role, as Day tasks (never Confirm: the client builds those from api/slots/requests).
+        // The days still to handle, per role, as Day tasks (never Confirm: the client builds those from api/slots/requests).
         api.MapGet("tasks/open", (DataStore store, ClaimsPrincipal user) => store.Read(() =>
         {
             var tasks = new List<OpenTask>();
@@ -96,7 +96,7 @@ public static class PilotEndpoints
             return tasks;
         }));
 
-        // F1: the caller's registered slots of a month, each with the caller's registration.
+        // The caller's registered slots of a month, each with the caller's registration.
         api.MapGet("flights/{month:int}/{year:int}", (int month, int year, DataStore store, ClaimsPrincipal user) =>
         {
             var pilotId = store.FindAccount(user)?.Id;
@@ -108,7 +108,7 @@ public static class PilotEndpoints
             }).ToList());
         }).RequireAuthorization("CanViewLogbook");
 
-        // F2: flights this month and year, and the next day (today or later) with registrations not yet flown or cancelled.
+        // Flights this month and year, and the next day (today or later) with registrations not yet flown or cancelled.
         api.MapGet("flights/stats", (DataStore store, ClaimsPrincipal user) =>
         {
             var pilotId = store.FindAccount(user)?.Id;

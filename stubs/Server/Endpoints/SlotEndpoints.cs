@@ -14,11 +14,11 @@ public static class SlotEndpoints
     /// <summary>Maps this group's endpoints on the /api group, which already requires a valid access token.</summary>
     public static void MapSlotEndpoints(this IEndpointRouteBuilder api)
     {
-        // S1: the slots of a day.
+        // The slots of a day.
         api.MapGet("slots", (DateTime date, DataStore store, ClaimsPrincipal user) =>
             store.Read(() => store.Slots.Where(x => x.Date == date.Date).OrderBy(x => x.Time).Select(x => SlotCopy(store, x, user)).ToList()));
 
-        // S2, S3, S4: the slot page.
+        // The slot page.
         api.MapGet("slots/{id:guid}", (Guid id, DataStore store, ClaimsPrincipal user) =>
             store.Read(() => store.Slots.FirstOrDefault(x => x.Id == id) is { } slot ? Results.Ok(SlotCopy(store, slot, user)) : Results.NotFound()))
             .RequireAuthorization("CanViewSlotDetails");
@@ -36,7 +36,7 @@ public static class SlotEndpoints
             return Results.Ok(ordered.Select(x => RegistrationCopy(store, x, slot)).ToList());
         })).RequireAuthorization("CanViewSlotDetails");
 
-        // S5, S6, S7: statuses per slot, per pilot and per day (status by name).
+        // Statuses per slot, per pilot and per day (status by name).
         api.MapPut("slots/{slotId:guid}/{status}", (Guid slotId, string status, DataStore store) =>
             SetStatus(store, status, x => x.SlotId == slotId && !x.OnRequest))
             .RequireAuthorization(policy => policy.RequireRole(DeskRoles));
@@ -52,7 +52,7 @@ public static class SlotEndpoints
             return SetStatus(store, status, x => slotIds.Contains(x.SlotId) && !x.OnRequest);
         }).RequireAuthorization(policy => policy.RequireRole(DeskRoles));
 
-        // S8: closes every slot of the day.
+        // Closes every slot of the day.
         api.MapPut("slots/close", (DateTime date, DataStore store) =>
         {
             store.Write(() =>
@@ -65,7 +65,7 @@ public static class SlotEndpoints
             return Results.Ok();
         }).RequireAuthorization(policy => policy.RequireRole(DeskRoles));
 
-        // S9: one slot per day from Start to End (inclusive) for each time, all with the one deadline of the form.
+        // One slot per day from Start to End (inclusive) for each time, all with the one deadline of the form.
         api.MapPost("slots", (CreateSlotsRequest request, DataStore store) =>
         {
             if (request.End.Date < request.Start.Date || request.Slots.Count == 0)
@@ -86,7 +86,7 @@ public static class SlotEndpoints
             return Results.Ok();
         }).RequireAuthorization(policy => policy.RequireRole(DeskRoles));
 
-        // S10: a pilot's sign-in, per day (SomeDays: SlotIds is the whole wanted set of the day) or for a range of dates.
+        // A pilot's sign-in, per day (SomeDays: SlotIds is the whole wanted set of the day) or for a range of dates.
         api.MapPost("slots/signin", (SignInBody request, DataStore store, ClaimsPrincipal user) =>
         {
             if (store.FindAccount(user) is not { } account)
@@ -137,7 +137,7 @@ public static class SlotEndpoints
             return Results.Ok();
         }).RequireAuthorization(policy => policy.RequireRole(PilotRole));
 
-        // S11, S12, S14: pending sign-in/sign-out requests; S13 approves or declines one.
+        // Pending sign-in/sign-out requests, and approving or declining one.
         api.MapGet("slots/requests", (DataStore store) => store.Read(() => Requests(store, x => true)))
             .RequireAuthorization(policy => policy.RequireRole(DeskRoles));
         api.MapGet("slots/requests/{pilotId:guid}", (string pilotId, DataStore store) => store.Read(() => Requests(store, x => SamePilot(x, pilotId))))
@@ -170,7 +170,7 @@ public static class SlotEndpoints
             return Results.Ok();
         }).RequireAuthorization(policy => policy.RequireRole(DeskRoles));
 
-        // S15, S16, S17: the tags of a day live on each of its slots.
+        // The tags of a day live on each of its slots.
         api.MapGet("slots/tags", (DateTime date, DataStore store) =>
             store.Read(() => store.Slots.Where(x => x.Date == date.Date).SelectMany(x => x.Tags).Select(DataStore.Copy).ToList()));
         api.MapPost("slots/tags", (DateTime date, [FromBody(EmptyBodyBehavior = EmptyBodyBehavior.Allow)] string? name, DataStore store) =>
@@ -199,12 +199,12 @@ public static class SlotEndpoints
             return Results.Ok();
         }).RequireAuthorization(policy => policy.RequireRole(DeskRoles));
 
-        // A1: the slots from today on.
+        // The slots from today on.
         api.MapGet("availabilities", (DataStore store, ClaimsPrincipal user) =>
             store.Read(() => store.Slots.Where(x => x.Date >= DataStore.Today).OrderBy(x => x.Date).ThenBy(x => x.Time).Select(x => SlotCopy(store, x, user)).ToList()))
             .RequireAuthorization("CanViewAvailability");
 
-        // R1: every slot of the day for one pilot (default, or empty pilotId: the caller).
+        // Every slot of the day for one pilot (default, or empty pilotId: the caller).
         api.MapGet("slotregistrations", (DateTime date, string? pilotId, DataStore store, ClaimsPrincipal user) =>
         {
             var callerId = store.FindAccount(user)?.Id;
@@ -229,7 +229,7 @@ public static class SlotEndpoints
             }).ToList()));
         }).RequireAuthorization(policy => policy.RequireRole([PilotRole, .. DeskRoles]));
 
-        // R2, R3: the desk signs a pilot in or out directly, whatever the deadline.
+        // The desk signs a pilot in or out directly, whatever the deadline.
         api.MapPost("slotregistrations", (string? pilotId, Guid slotId, DataStore store) =>
         {
             var pilot = store.FindAccountById(pilotId);
@@ -257,7 +257,7 @@ public static class SlotEndpoints
             return Results.Ok();
         }).RequireAuthorization(policy => policy.RequireRole(DeskRoles));
 
-        // R4: the pilot approves their registrations on the closed slots of a day.
+        // The pilot approves their registrations on the closed slots of a day.
         api.MapPut("slotregistrations/approve", (DateTime date, DataStore store, ClaimsPrincipal user) =>
         {
             var pilotId = store.FindAccount(user)?.Id;
@@ -272,7 +272,7 @@ public static class SlotEndpoints
             return Results.Ok();
         }).RequireAuthorization(policy => policy.RequireRole(PilotRole));
 
-        // R5: the pilot confirms tomorrow's workday.
+        // The pilot confirms tomorrow's workday.
         api.MapPut("slotregistrations/confirm", (DataStore store, ClaimsPrincipal user) =>
         {
             if (store.FindAccount(user) is not { } account)
@@ -283,7 +283,7 @@ public static class SlotEndpoints
             return Results.Ok();
         }).RequireAuthorization(policy => policy.RequireRole(PilotRole));
 
-        // R6: the pilots registered tomorrow, each with their confirmation.
+        // The pilots registered tomorrow, each with their confirmation.
         api.MapGet("slotregistrations/tomorrow", (DataStore store) => store.Read(() =>
         {
             var tomorrow = DataStore.Today.AddDays(1);

@@ -17,11 +17,11 @@ public static class UserEndpoints
     /// <summary>Maps this group's endpoints on the /api group, which already requires a valid access token.</summary>
     public static void MapUserEndpoints(this IEndpointRouteBuilder api)
     {
-        // U1: read as User by the Profile page and as Profile by on-boarding; the full user serves both.
+        // Read as User by the Profile page and as Profile by on-boarding; the full user serves both.
         api.MapGet("users/profile", (ClaimsPrincipal user, DataStore store) =>
             store.FindAccount(user) is { } account ? Results.Ok(store.Read(() => UserCopy(account))) : Results.NotFound());
 
-        // U2: on-boarding saves phone and gender.
+        // On-boarding saves phone and gender.
         api.MapPut("users/profile", (Profile profile, ClaimsPrincipal user, DataStore store) =>
             WithCaller(user, store, account =>
             {
@@ -30,7 +30,7 @@ public static class UserEndpoints
                 return Results.Ok();
             }));
 
-        // U3, U4: an empty address is {}, never 404.
+        // An empty address is {}, never 404.
         api.MapGet("users/address", (ClaimsPrincipal user, DataStore store) =>
             store.FindAccount(user) is { } account ? Results.Ok(store.Read(() => DataStore.Copy(account.User.Address ?? new Address()))) : Results.NotFound());
         api.MapPut("users/address", (Address address, ClaimsPrincipal user, DataStore store) =>
@@ -40,7 +40,7 @@ public static class UserEndpoints
                 return Results.Ok();
             }));
 
-        // U5: the Profile page sends the whole user with Address = null; only the editable fields change.
+        // The Profile page sends the whole user with Address = null; only the editable fields change.
         api.MapPut("users", (User body, ClaimsPrincipal user, DataStore store) =>
             WithCaller(user, store, account =>
             {
@@ -72,7 +72,7 @@ public static class UserEndpoints
                 return Results.Ok();
             }));
 
-        // U6: a new account with one main role; its user name is the e-mail.
+        // A new account with one main role; its user name is the e-mail.
         api.MapPost("users", (CreateUserRequest request, DataStore store) =>
         {
             var role = MainRoles.FirstOrDefault(x => string.Equals(x, request.Role, StringComparison.OrdinalIgnoreCase));
@@ -108,7 +108,7 @@ public static class UserEndpoints
             });
         }).RequireAuthorization("CanCreateUser");
 
-        // U7: no mail leaves this machine; the mail is logged and the address stays unconfirmed.
+        // No mail leaves this machine; the mail is logged and the address stays unconfirmed.
         api.MapGet("users/sendverificationemail", (ClaimsPrincipal user, DataStore store, ILoggerFactory loggers) =>
         {
             if (store.FindAccount(user) is not { } account)
@@ -122,7 +122,7 @@ public static class UserEndpoints
             return Results.Ok();
         });
 
-        // U8: the client shows "Failed to change password." on any non-success status.
+        // The client shows "Failed to change password." on any non-success status.
         api.MapPost("users/changepassword", (ChangePassword request, ClaimsPrincipal user, DataStore store) =>
             WithCaller(user, store, account =>
             {
@@ -138,7 +138,7 @@ public static class UserEndpoints
                 return Results.Ok();
             }));
 
-        // U9: the caller deletes their own account after giving the password.
+        // The caller deletes their own account after giving the password.
         api.MapPost("users/deleteaccount", (PasswordRequest request, ClaimsPrincipal user, DataStore store) =>
             WithCaller(user, store, account =>
             {
@@ -150,11 +150,11 @@ public static class UserEndpoints
                 return Results.Ok();
             }));
 
-        // U10: the sign-in stand-in has passwords only, so no account has an external login to remove.
+        // The sign-in stand-in has passwords only, so no account has an external login to remove.
         api.MapDelete("users/removelogin", (string? loginProvider, string? providerKey) =>
             string.IsNullOrEmpty(loginProvider) || string.IsNullOrEmpty(providerKey) ? Results.BadRequest("Login provider and key are required.") : Results.NotFound("No such login."));
 
-        // U11..U17: user management.
+        // User management.
         api.MapGet("users/list", (DataStore store) =>
             store.Read(() => store.Accounts.OrderBy(x => x.User.FirstName).ThenBy(x => x.User.LastName).Select(UserCopy).ToList()))
             .RequireAuthorization("CanManageUsers");

@@ -1,4 +1,4 @@
-// Functions the C# code calls through IJSRuntime (see the design notes, api.md §4.1).
+// Functions the C# code calls through IJSRuntime.
 
 const pushSupported = () => 'serviceWorker' in navigator && 'PushManager' in window;
 

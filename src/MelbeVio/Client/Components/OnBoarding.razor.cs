@@ -204,8 +204,8 @@ namespace MelbeVio.Client.Components
 
             // Both models are replaced by the server's copies; until these calls finish, the forms
             // render against the empty defaults created at field initialisation.
-            _profileModel = await HttpClientExtensions.GetFromJsonAsync<Profile>(Http, "/api/users/profile");
-            _addressModel = await HttpClientExtensions.GetFromJsonAsync<Address>(Http, "/api/users/address");
+            _profileModel = await Http.GetFromJsonAsync<Profile>("/api/users/profile");
+            _addressModel = await Http.GetFromJsonAsync<Address>("/api/users/address");
         }
 
         private async Task SaveAddress()

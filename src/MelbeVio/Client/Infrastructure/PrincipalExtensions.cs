@@ -69,7 +69,7 @@ public static class PrincipalExtensions
         }
         // Single throws unless exactly one role claim matches Groups.
         string role = claimsPrincipal.Claims.Single(x => x.Type == "role" && Groups.Contains(x.Value)).Value;
-        return StringExtensions.ToDisplayUserType(role);
+        return role.ToDisplayUserType();
     }
 
     public static string GetUserId(this ClaimsPrincipal claimsPrincipal)

@@ -47,8 +47,8 @@ public partial class MainLayout : IAsyncDisposable
         }
 
         // Onboarding asks for what the profile and address still lack.
-        var profile = await HttpClientExtensions.GetFromJsonAsync<Profile>(Http, "/api/users/profile");
-        var address = await HttpClientExtensions.GetFromJsonAsync<Address>(Http, "/api/users/address");
+        var profile = await Http.GetFromJsonAsync<Profile>("/api/users/profile");
+        var address = await Http.GetFromJsonAsync<Address>("/api/users/address");
         _showOnBoarding = profile != null && address != null
             && (string.IsNullOrEmpty(profile.PhoneNumber) || profile.Gender == null
                 || string.IsNullOrEmpty(address.Street) || string.IsNullOrEmpty(address.Zip)

@@ -62,7 +62,7 @@ namespace MelbeVio.Client.Pages.SlotRegistrationRequests
         {
           builder.OpenElement(6, "div");
           builder.AddAttribute(7, "class", "listview-title");
-          builder.AddContent(8, DateTimeExtensions.ToShortDateWithDayString(group.Key));
+          builder.AddContent(8, group.Key.ToShortDateWithDayString());
           builder.CloseElement();
           builder.AddMarkupContent(9, "\n      ");
           builder.OpenElement(10, "div");

@@ -418,7 +418,7 @@ public class PilotList : DataComponent
     /// </summary>
     private async Task SetSlotRegistrationStatus(SlotStatus status)
     {
-        var response = await Http.PutAsJsonAsync($"api/slots/{SlotId}/{status}/{SelectedPilotId}", (object)null);
+        var response = await Http.PutAsJsonAsync($"api/slots/{SlotId}/{status}/{SelectedPilotId}", null);
         // The selection is cleared after the request has been awaited. The list is not reloaded
         // here, so it changes only on the next load or data-change notice.
         SelectedPilotId = null;
@@ -433,7 +433,7 @@ public class PilotList : DataComponent
     /// Clicks do nothing unless OnClickEnabled is set. A pilot who has already approved can be
     /// changed only by an Admin; anyone else is shown the already-approved modal.
     /// </summary>
-    private async Task HandleClick(Microsoft.AspNetCore.Components.Web.MouseEventArgs t, string pilotId)
+    private async Task HandleClick(MouseEventArgs t, string pilotId)
     {
         // Single throws if the PilotId is missing or appears more than once in the current list,
         // for example after a reload removed that pilot.

@@ -47,7 +47,7 @@ public class Statistics : DataComponent
   /// Null means not loaded yet. Every card renders a Spinner in place of its value until a fetch
   /// returns an object.
   /// </summary>
-  private MelbeVio.Shared.FlightStatisticV2 statistics = null;
+  private FlightStatisticV2 statistics = null;
 
   protected override void BuildRenderTree(RenderTreeBuilder builder)
   {

@@ -50,7 +50,7 @@ public class Map : ComponentBase, IDisposable
     private GeolocationPositionError? _positionError;
     private double _watchId;
     private TimeToFly.Blazor.Leaflet.Map? _map;
-    private TimeToFly.Blazor.Leaflet.Models.Marker? _marker;
+    private Marker? _marker;
     private WakeLock? _wakeLock;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

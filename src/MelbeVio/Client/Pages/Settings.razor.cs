@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Rendering;
 using System.Threading.Tasks;
 using MelbeVio.Shared.Google;
 
@@ -24,124 +25,124 @@ namespace MelbeVio.Client.Pages
         private bool _pushNotificationsEnabled;
 
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.AddMarkupContent(0, "<div class=\"header-large-title mb-4\"><h1 class=\"title\">Settings</h1>\n  <h4 class=\"subtitle mt-1\">Here you can adjust your personal settings.</h4></div>");
+            builder.AddMarkupContent(0, "<div class=\"header-large-title mb-4\"><h1 class=\"title\">Settings</h1>\n  <h4 class=\"subtitle mt-1\">Here you can adjust your personal settings.</h4></div>");
             if (_setting is null)
             {
-                __builder.OpenComponent<MelbeVio.Client.Shared.SpinnerWithOverlay>(1);
-                __builder.CloseComponent();
+                builder.OpenComponent<Shared.SpinnerWithOverlay>(1);
+                builder.CloseComponent();
             }
             else
             {
-                __builder.OpenElement(2, "ul");
-                __builder.AddAttribute(3, "class", "listview simple-listview");
-                __builder.OpenElement(4, "li");
-                __builder.AddMarkupContent(5, "<div><header>Push Notifications</header></div>");
+                builder.OpenElement(2, "ul");
+                builder.AddAttribute(3, "class", "listview simple-listview");
+                builder.OpenElement(4, "li");
+                builder.AddMarkupContent(5, "<div><header>Push Notifications</header></div>");
 
                 if (HasPushSupport) {
 
-                __builder.OpenElement(6, "div");
-                __builder.AddAttribute(7, "class", "form-check form-switch");
-                __builder.OpenElement(8, "input");
-                __builder.AddAttribute(9, "class", "form-check-input");
-                __builder.AddAttribute(10, "type", "checkbox");
-                __builder.AddAttribute(11, "id", "push-notifications");
-                __builder.AddAttribute(12, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, this.OnPushNotificationsToggleChanged));
-                __builder.AddAttribute(13, "checked", _pushNotificationsEnabled);
-                __builder.CloseElement();
-                __builder.AddMarkupContent(14, "\n          <label class=\"form-check-label\" for=\"push-notifications\"></label>");
-                __builder.CloseElement();
+                builder.OpenElement(6, "div");
+                builder.AddAttribute(7, "class", "form-check form-switch");
+                builder.OpenElement(8, "input");
+                builder.AddAttribute(9, "class", "form-check-input");
+                builder.AddAttribute(10, "type", "checkbox");
+                builder.AddAttribute(11, "id", "push-notifications");
+                builder.AddAttribute(12, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnPushNotificationsToggleChanged));
+                builder.AddAttribute(13, "checked", _pushNotificationsEnabled);
+                builder.CloseElement();
+                builder.AddMarkupContent(14, "\n          <label class=\"form-check-label\" for=\"push-notifications\"></label>");
+                builder.CloseElement();
                 } else {
-                __builder.AddMarkupContent(15, "<span>Your browser/device does not support push notifications.</span>");
+                builder.AddMarkupContent(15, "<span>Your browser/device does not support push notifications.</span>");
                 }
 
-                __builder.CloseElement();
-                __builder.AddMarkupContent(16, "\n    ");
-                __builder.OpenComponent<Microsoft.AspNetCore.Components.Authorization.AuthorizeView>(17);
+                builder.CloseElement();
+                builder.AddMarkupContent(16, "\n    ");
+                builder.OpenComponent<AuthorizeView>(17);
                 // Only users who meet the CanSyncCalendar policy see the Google Calendar row;
                 // other users still see the push notification row.
-                __builder.AddComponentParameter(18, "Policy", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("CanSyncCalendar"));
-                __builder.AddAttribute(19, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment<Microsoft.AspNetCore.Components.Authorization.AuthenticationState>)((Microsoft.AspNetCore.Components.Authorization.AuthenticationState context) => (__builder2) =>
+                builder.AddComponentParameter(18, "Policy", "CanSyncCalendar");
+                builder.AddAttribute(19, "ChildContent", (RenderFragment<AuthenticationState>)(context => content =>
                 {
-                    __builder2.OpenElement(20, "li");
-                    __builder2.AddAttribute(21, "class", "d-flex flex-column justify-content-start align-items-start");
-                    __builder2.OpenElement(22, "div");
-                    __builder2.AddAttribute(23, "class", "d-flex align-items-center justify-content-between w-100");
-                    __builder2.AddMarkupContent(24, "<div><header>Google Calendar</header></div>");
+                    content.OpenElement(20, "li");
+                    content.AddAttribute(21, "class", "d-flex flex-column justify-content-start align-items-start");
+                    content.OpenElement(22, "div");
+                    content.AddAttribute(23, "class", "d-flex align-items-center justify-content-between w-100");
+                    content.AddMarkupContent(24, "<div><header>Google Calendar</header></div>");
                     // The calendar list is loaded in OnInitializedAsync, which has finished by the
                     // time _setting is non-null here. An empty list means no Google account is
                     // linked, so the Connect link is shown instead of the picker.
                     if (_calendars!.Any())
                     {
-                        __builder2.OpenElement(25, "div");
-                        __builder2.AddAttribute(26, "class", "d-flex align-items-center");
-                        __builder2.OpenElement(27, "select");
-                        __builder2.AddAttribute(28, "class", "form-control");
-                        __builder2.AddAttribute(29, "style", "max-width: 170px");
+                        content.OpenElement(25, "div");
+                        content.AddAttribute(26, "class", "d-flex align-items-center");
+                        content.OpenElement(27, "select");
+                        content.AddAttribute(28, "class", "form-control");
+                        content.AddAttribute(29, "style", "max-width: 170px");
                         // The calendar choice is locked while syncing is on; turning sync off
                         // clears the Id so a new calendar can be picked.
-                        __builder2.AddAttribute(30, "disabled", _setting.SyncEnabled);
-                        __builder2.AddAttribute(31, "value", Microsoft.AspNetCore.Components.BindConverter.FormatValue(_setting.Id));
+                        content.AddAttribute(30, "disabled", _setting.SyncEnabled);
+                        content.AddAttribute(31, "value", BindConverter.FormatValue(_setting.Id));
                         // Binding writes the chosen option value straight into _setting.Id; the
                         // blank first option sets it to an empty string, which keeps the sync
                         // switch disabled.
-                        __builder2.AddAttribute(32, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder<string>(this, __value => _setting.Id = __value, _setting.Id));
-                        __builder2.SetUpdatesAttributeName("value");
-                        __builder2.OpenElement(33, "option");
-                        __builder2.AddAttribute(34, "value");
-                        __builder2.AddContent(35, "Select Calendar...");
-                        __builder2.CloseElement();
+                        content.AddAttribute(32, "onchange", EventCallback.Factory.CreateBinder<string>(this, value => _setting.Id = value, _setting.Id));
+                        content.SetUpdatesAttributeName("value");
+                        content.OpenElement(33, "option");
+                        content.AddAttribute(34, "value");
+                        content.AddContent(35, "Select Calendar...");
+                        content.CloseElement();
                         foreach (var calendar in _calendars)
                         {
-                            __builder2.OpenElement(36, "option");
-                            __builder2.AddAttribute(37, "value", calendar.Id);
-                            __builder2.AddContent(38, calendar.Summary);
-                            __builder2.CloseElement();
+                            content.OpenElement(36, "option");
+                            content.AddAttribute(37, "value", calendar.Id);
+                            content.AddContent(38, calendar.Summary);
+                            content.CloseElement();
                         }
-                        __builder2.CloseElement();
-                        __builder2.AddMarkupContent(39, "\n              ");
-                        __builder2.OpenElement(40, "div");
-                        __builder2.AddAttribute(41, "class", "form-check form-switch ms-1");
-                        __builder2.OpenElement(42, "input");
-                        __builder2.AddAttribute(43, "class", "form-check-input");
-                        __builder2.AddAttribute(44, "type", "checkbox");
-                        __builder2.AddAttribute(45, "id", "google-sync");
-                        __builder2.AddAttribute(46, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, this.OnGoogleSyncToggleChanged));
-                        __builder2.AddAttribute(47, "checked", _setting.SyncEnabled);
+                        content.CloseElement();
+                        content.AddMarkupContent(39, "\n              ");
+                        content.OpenElement(40, "div");
+                        content.AddAttribute(41, "class", "form-check form-switch ms-1");
+                        content.OpenElement(42, "input");
+                        content.AddAttribute(43, "class", "form-check-input");
+                        content.AddAttribute(44, "type", "checkbox");
+                        content.AddAttribute(45, "id", "google-sync");
+                        content.AddAttribute(46, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnGoogleSyncToggleChanged));
+                        content.AddAttribute(47, "checked", _setting.SyncEnabled);
                         // Sync can only be switched on once a calendar is chosen, which keeps the
                         // First lookup in OnGoogleSyncToggleChanged from running with an empty Id.
-                        __builder2.AddAttribute(48, "disabled", string.IsNullOrEmpty(_setting.Id));
-                        __builder2.CloseElement();
-                        __builder2.AddMarkupContent(49, "\n                <label class=\"form-check-label\" for=\"google-sync\"></label>");
-                        __builder2.CloseElement();
-                        __builder2.CloseElement();
+                        content.AddAttribute(48, "disabled", string.IsNullOrEmpty(_setting.Id));
+                        content.CloseElement();
+                        content.AddMarkupContent(49, "\n                <label class=\"form-check-label\" for=\"google-sync\"></label>");
+                        content.CloseElement();
+                        content.CloseElement();
                     }
                     else
                     {
-                        __builder2.OpenElement(50, "a");
-                        __builder2.AddAttribute(51, "class", "btn btn-primary");
-                        __builder2.AddAttribute(52, "href", _googleConnectUrl);
-                        __builder2.AddContent(53, "Connect");
-                        __builder2.CloseElement();
+                        content.OpenElement(50, "a");
+                        content.AddAttribute(51, "class", "btn btn-primary");
+                        content.AddAttribute(52, "href", _googleConnectUrl);
+                        content.AddContent(53, "Connect");
+                        content.CloseElement();
                     }
-                    __builder2.CloseElement();
+                    content.CloseElement();
                     // The footer uses _setting.Name, which is filled when sync is turned on and
                     // cleared when it is turned off.
                     if (_setting.SyncEnabled)
                     {
-                        __builder2.OpenElement(54, "footer");
-                        __builder2.AddAttribute(55, "class", "mt-1");
-                        __builder2.AddContent(56, "FlyApp is syncing with your '");
-                        __builder2.AddContent(57, _setting.Name);
-                        __builder2.AddContent(58, "' Google Calendar.");
-                        __builder2.CloseElement();
+                        content.OpenElement(54, "footer");
+                        content.AddAttribute(55, "class", "mt-1");
+                        content.AddContent(56, "FlyApp is syncing with your '");
+                        content.AddContent(57, _setting.Name);
+                        content.AddContent(58, "' Google Calendar.");
+                        content.CloseElement();
                     }
-                    __builder2.CloseElement();
+                    content.CloseElement();
                 }
                 ));
-                __builder.CloseComponent();
-                __builder.CloseElement();
+                builder.CloseComponent();
+                builder.CloseElement();
             }
         }
 

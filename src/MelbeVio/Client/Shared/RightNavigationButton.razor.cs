@@ -19,27 +19,27 @@ namespace MelbeVio.Client.Shared
     /// </summary>
     public class RightNavigationButton : ComponentBase
     {
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // While executing, the clickable div is not rendered at all, so no further clicks can
             // reach OnClick until the action finishes.
             if (IsExecuting)
             {
-                __builder.OpenComponent<MelbeVio.Client.Shared.Spinner>(0);
-                __builder.CloseComponent();
+                builder.OpenComponent<Spinner>(0);
+                builder.CloseComponent();
             }
             else
             {
-                __builder.OpenElement(1, "div");
-                __builder.AddAttribute<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(2, "onclick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () => {
+                builder.OpenElement(1, "div");
+                builder.AddAttribute(2, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => {
                   await OnClick();
                 }));
-                __builder.AddAttribute(3, "class", "headerButton");
-                __builder.OpenElement(4, "ion-icon");
-                __builder.AddAttribute(5, "class", IconColor);
-                __builder.AddAttribute(6, "name", Icon);
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.AddAttribute(3, "class", "headerButton");
+                builder.OpenElement(4, "ion-icon");
+                builder.AddAttribute(5, "class", IconColor);
+                builder.AddAttribute(6, "name", Icon);
+                builder.CloseElement();
+                builder.CloseElement();
             }
         }
         [Parameter]

@@ -20,29 +20,29 @@ namespace MelbeVio.Client.Shared
     /// </summary>
     public class RightNavigationDropdownItem : ComponentBase
     {
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // The whole entry, text included, is replaced by the spinner while executing, so the
             // dropdown loses its label for that time.
             if (IsExecuting)
             {
-                __builder.OpenComponent<MelbeVio.Client.Shared.Spinner>(0);
-                __builder.CloseComponent();
+                builder.OpenComponent<Spinner>(0);
+                builder.CloseComponent();
             }
             else
             {
-                __builder.OpenElement(1, "div");
-                __builder.AddAttribute<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(2, "onclick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () => {
+                builder.OpenElement(1, "div");
+                builder.AddAttribute(2, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => {
                   await OnClick();
                 }));
-                __builder.AddAttribute(3, "class", "dropdown-item");
-                __builder.OpenElement(4, "ion-icon");
-                __builder.AddAttribute(5, "class", IconColor);
-                __builder.AddAttribute(6, "name", Icon);
-                __builder.CloseElement();
-                __builder.AddMarkupContent(7, "\n        ");
-                __builder.AddContent(8, Text);
-                __builder.CloseElement();
+                builder.AddAttribute(3, "class", "dropdown-item");
+                builder.OpenElement(4, "ion-icon");
+                builder.AddAttribute(5, "class", IconColor);
+                builder.AddAttribute(6, "name", Icon);
+                builder.CloseElement();
+                builder.AddMarkupContent(7, "\n        ");
+                builder.AddContent(8, Text);
+                builder.CloseElement();
             }
         }
         [Parameter]

@@ -17,11 +17,11 @@ namespace MelbeVio.Client.Shared
     /// </summary>
     public class Spinner : ComponentBase
     {
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // Static markup only, so the component has no parameters or state. The sr-only span is
             // the element meant for screen-reader text.
-            __builder.AddMarkupContent(0, "<div class=\"spinner d-flex align-items-center justify-content-center\"><div class=\"spinner-border text-success\" role=\"status\"><span class=\"sr-only\"></span></div></div>");
+            builder.AddMarkupContent(0, "<div class=\"spinner d-flex align-items-center justify-content-center\"><div class=\"spinner-border text-success\" role=\"status\"><span class=\"sr-only\"></span></div></div>");
         }
 
         #region Services
@@ -32,7 +32,7 @@ namespace MelbeVio.Client.Shared
         [Inject]
         private VibrationService VibrationService { get; set; }
         [Inject]
-        private Blazored.LocalStorage.ILocalStorageService LocalStorage { get; set; }
+        private ILocalStorageService LocalStorage { get; set; }
 
         [Inject]
         private NavigationManager Navigation { get; set; }

@@ -27,7 +27,7 @@ public class ActionSheet : ComponentBase
   [Inject] VibrationService VibrationService { get; set; }
   [Inject] ILocalStorageService LocalStorage { get; set; }
   [Inject] NavigationManager Navigation { get; set; }
-  [Inject] MelbeVio.Client.Services.AppState AppState { get; set; }
+  [Inject] AppState AppState { get; set; }
   [Inject] IWebAssemblyHostEnvironment HostEnvironment { get; set; }
 
   #endregion

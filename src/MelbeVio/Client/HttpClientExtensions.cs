@@ -22,9 +22,7 @@ namespace MelbeVio.Client
             response.EnsureSuccessStatusCode();
 
             string content = await response.Content.ReadAsStringAsync();
-            var result = JsonSerializer.Deserialize<T>(content, s_jsonSerializerOptions);
-            
-            return result;
+            return JsonSerializer.Deserialize<T>(content, s_jsonSerializerOptions);
 
         }
 

@@ -376,8 +376,7 @@ public class PilotList : DataComponent
 
     protected override async Task OnInitializedAsync()
     {
-        var authState = await AuthenticationStateTask;
-        User = authState.User;
+        User = (await AuthenticationStateTask).User;
     }
 
     protected override async Task OnParametersSetAsync()

@@ -305,7 +305,7 @@ public class Statistics : DataComponent
 
   private async Task ConfirmWorkday()
   {
-    await Http.PutAsync($"api/slotregistrations/confirm", null);
+    await Http.PutAsync("api/slotregistrations/confirm", null);
     // Reloading after the PUT lets the tomorrow card switch from the button to the checkmark once
     // IsNextSignedInDateConfirmed comes back true.
     statistics = await Http.GetFromJsonAsync<FlightStatisticV2>("api/flights/stats");

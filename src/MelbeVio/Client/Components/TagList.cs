@@ -151,8 +151,7 @@ public class TagList : ComponentBase
     /// </summary>
     protected override async Task OnInitializedAsync()
     {
-        var authState = await AuthenticationStateTask;
-        User = authState.User;
+        User = (await AuthenticationStateTask).User;
     }
 
     protected override async Task OnParametersSetAsync()

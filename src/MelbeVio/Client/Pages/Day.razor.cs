@@ -403,10 +403,7 @@ public class Day : ComponentBase
         {
           Text = "Update Slot Statuses",
           Icon = "checkmark-circle-outline",
-          OnClickFunction = new Func<Task>(() =>
-          {
-            return FlightStatusModal.Show();
-          })
+          OnClickFunction = () => FlightStatusModal.Show()
         });
       }
 
@@ -417,20 +414,14 @@ public class Day : ComponentBase
         {
           Text = "Set Lead Pilot",
           Icon = "star-outline",
-          OnClickFunction = new Func<Task>(() =>
-          {
-            return SetLeadPilotModal.Show();
-          })
+          OnClickFunction = () => SetLeadPilotModal.Show()
         });
 
         AppState.AddRightNavigationItem(new RightNavigationActionItem()
         {
           Text = "Update Pilots",
           Icon = "people-outline",
-          OnClickFunction = new Func<Task>(() =>
-          {
-            return UpdatePilotsModal.Show();
-          })
+          OnClickFunction = () => UpdatePilotsModal.Show()
         });
       }
     }
@@ -515,12 +506,10 @@ public class Day : ComponentBase
   {
     // The current lead is loaded before the list so the select shows the saved lead as soon as the
     // options arrive.
-    var leadPilot = await Http.GetStringAsync("/api/pilots/lead?date=" + SelectedDate.Value.ToString("yyyy-MM-dd"));
-    SelectedLeadPilot = leadPilot;
+    SelectedLeadPilot = await Http.GetStringAsync("/api/pilots/lead?date=" + SelectedDate.Value.ToString("yyyy-MM-dd"));
     StateHasChanged();
 
-    var leadPilots = await Http.GetFromJsonAsync<Dictionary<string, string>>("/api/pilots/leads?date=" + SelectedDate.Value.ToString("yyyy-MM-dd"));
-    LeadPilots = leadPilots;
+    LeadPilots = await Http.GetFromJsonAsync<Dictionary<string, string>>("/api/pilots/leads?date=" + SelectedDate.Value.ToString("yyyy-MM-dd"));
     StateHasChanged();
   }
 
@@ -530,8 +519,7 @@ public class Day : ComponentBase
   /// </summary>
   private async Task LoadSlotRegistrations()
   {
-    var slotRegistrations = await Http.GetFromJsonAsync<List<SlimSlot>>($"/api/slotregistrations?pilotId={SelectedPilot}&date={SelectedDate.Value.ToString("yyyy-MM-dd")}");
-    Slots = slotRegistrations;
+    Slots = await Http.GetFromJsonAsync<List<SlimSlot>>($"/api/slotregistrations?pilotId={SelectedPilot}&date={SelectedDate.Value.ToString("yyyy-MM-dd")}");
   }
 
   /// <summary>

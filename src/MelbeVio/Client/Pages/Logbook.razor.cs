@@ -186,7 +186,7 @@ namespace MelbeVio.Client.Pages
             }
             else
             {
-                DateValue = (DateTime)args;
+                DateValue = args;
             }
             await LoadSlots(DateValue.Value.Month, DateValue.Value.Year);
         }
@@ -219,8 +219,7 @@ namespace MelbeVio.Client.Pages
                 return;
             // Grouping keys on the full Date value, so all slots with the same Date share one day
             // row; dictionary order follows the first appearance of each date in the response.
-            var lookup = items.GroupBy(x => x.Date).ToDictionary(x => x.Key, x => x);
-            _items = lookup;
+            _items = items.GroupBy(x => x.Date).ToDictionary(x => x.Key, x => x);
             StateHasChanged();
         }
         async Task UpdateHeaderActions()

@@ -214,8 +214,7 @@ namespace MelbeVio.Client.Shared
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
-            bool darkMode = await LocalStorage.GetItemAsync<bool>("DarkMode");
-            Darkmode = darkMode;
+            Darkmode = await LocalStorage.GetItemAsync<bool>("DarkMode");
             // The page theme is set through JavaScript, so it must be reapplied on load; the
             // checkbox state alone does not change the page.
             await JSRuntime.InvokeVoidAsync("toggleDarkMode", Darkmode);

@@ -268,7 +268,6 @@ public class Details : ComponentBase
         // Relative path, unlike the slot page's leading slash; both resolve against the HttpClient
         // base address. A failed response throws here and _booking stays null, so the spinner
         // remains.
-        var booking = await Http.GetFromJsonAsync<Booking>($"api/bookings/{Id}");
-        _booking = booking;
+        _booking = await Http.GetFromJsonAsync<Booking>($"api/bookings/{Id}");
     }
 }

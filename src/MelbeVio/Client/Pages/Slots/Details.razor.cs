@@ -227,8 +227,7 @@ public class Details : ComponentBase
 
         // The cascading authentication task must be awaited before roles are checked, both here
         // and in BuildRenderTree, which reads User once Slot is set.
-        var authenticationState = await AuthenticationStateTask;
-        User = authenticationState.User;
+        User = (await AuthenticationStateTask).User;
 
         // Slot is assigned only after User, so the render that first sees a non-null Slot also has
         // a User to test roles on.

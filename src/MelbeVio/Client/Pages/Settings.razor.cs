@@ -178,7 +178,7 @@ namespace MelbeVio.Client.Pages
             // later check fails. The toggle shows as on only when the device supports push, push
             // is enabled, and the local flag is true, so clearing local storage shows the toggle
             // off.
-            if ((HasPushSupport = await WebPushService.HasPushSupport()) && await WebPushService.HasPushEnabled() && await LocalStorage.GetItemAsync<bool>("PushNotificationsEnabled"))
+            if ((HasPushSupport = await WebPushService.HasPushSupport()) && await WebPushService.HasPushEnabled() && await LocalStorage.GetItemAsync<bool>(Constants.LocalStorage.PushNotificationsEnabled))
             {
                 _pushNotificationsEnabled = true;
             }
@@ -196,14 +196,14 @@ namespace MelbeVio.Client.Pages
                 var subscription = await WebPushService.RequestSubscription();
                 await WebPushService.SaveToServer(subscription);
                 _pushNotificationsEnabled = true;
-                await LocalStorage.SetItemAsync<bool>("PushNotificationsEnabled", true);
+                await LocalStorage.SetItemAsync<bool>(Constants.LocalStorage.PushNotificationsEnabled, true);
             }
             else
             {
                 var subscription = await WebPushService.RequestSubscription();
                 await WebPushService.DeleteFromServer(subscription);
                 _pushNotificationsEnabled = false;
-                await LocalStorage.SetItemAsync<bool>("PushNotificationsEnabled", false);
+                await LocalStorage.SetItemAsync<bool>(Constants.LocalStorage.PushNotificationsEnabled, false);
             }
             // The handler runs async work, so the explicit re-render makes sure the final toggle
             // state is drawn after all awaits finish.

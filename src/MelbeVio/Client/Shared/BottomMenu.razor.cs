@@ -17,13 +17,13 @@ public partial class BottomMenu : IDisposable
     protected override async Task OnInitializedAsync()
     {
         // When the key is absent this reads as 0.
-        _notifcationCount = await LocalStorage.GetItemAsync<int>("PushNotificationCount");
+        _notifcationCount = await LocalStorage.GetItemAsync<int>(Constants.LocalStorage.PushNotificationCount);
 
         // The badge is shown only if the browser supports push, push permission is granted, and
         // the user's stored setting is true; the checks short-circuit in that order.
         _pushNotificationsEnabled = await WebPushService.HasPushSupport()
              && await WebPushService.HasPushEnabled()
-             && await LocalStorage.GetItemAsync<bool>("PushNotificationsEnabled");
+             && await LocalStorage.GetItemAsync<bool>(Constants.LocalStorage.PushNotificationsEnabled);
 
         LocalStorage.Changed += LocalStorageChanged;
     }
@@ -42,11 +42,11 @@ public partial class BottomMenu : IDisposable
     [JSInvokable("MelbeVio.Client")]
     public async Task UpdateNotificationCount()
     {
-        _notifcationCount = await LocalStorage.GetItemAsync<int>("PushNotificationCount");
+        _notifcationCount = await LocalStorage.GetItemAsync<int>(Constants.LocalStorage.PushNotificationCount);
         // Read-increment-write, so the stored count goes up by exactly one per call, for example 4
         // becomes 5. Writing to storage also raises Changed, which refreshes the badge.
         _notifcationCount++;
-        await LocalStorage.SetItemAsync("PushNotificationCount", _notifcationCount);
+        await LocalStorage.SetItemAsync(Constants.LocalStorage.PushNotificationCount, _notifcationCount);
     }
 
     /// <summary>
@@ -60,14 +60,14 @@ public partial class BottomMenu : IDisposable
             Console.WriteLine("LocalStorageChanged: " + args.Key);
             switch (args.Key)
             {
-                case "PushNotificationsEnabled":
+                case Constants.LocalStorage.PushNotificationsEnabled:
                     _pushNotificationsEnabled = await WebPushService.HasPushSupport()
                         && await WebPushService.HasPushEnabled()
-                        && await LocalStorage.GetItemAsync<bool>("PushNotificationsEnabled");
+                        && await LocalStorage.GetItemAsync<bool>(Constants.LocalStorage.PushNotificationsEnabled);
                     break;
 
-                case "PushNotificationCount":
-                    _notifcationCount = await LocalStorage.GetItemAsync<int>("PushNotificationCount");
+                case Constants.LocalStorage.PushNotificationCount:
+                    _notifcationCount = await LocalStorage.GetItemAsync<int>(Constants.LocalStorage.PushNotificationCount);
                     break;
 
                 default:

@@ -214,7 +214,7 @@ namespace MelbeVio.Client.Shared
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
-            Darkmode = await LocalStorage.GetItemAsync<bool>("DarkMode");
+            Darkmode = await LocalStorage.GetItemAsync<bool>(Constants.LocalStorage.DarkMode);
             // The page theme is set through JavaScript, so it must be reapplied on load; the
             // checkbox state alone does not change the page.
             await JSRuntime.InvokeVoidAsync("toggleDarkMode", Darkmode);
@@ -238,9 +238,9 @@ namespace MelbeVio.Client.Shared
                 await WebPushService.DeleteFromServer(currentSubscription);
             }
             // remove local storage values
-            await LocalStorage.RemoveItemAsync("PushNotificationsEnabled");
-            await LocalStorage.RemoveItemAsync("PushNotificationsApproval");
-            await LocalStorage.RemoveItemAsync("PushNotificationCount");
+            await LocalStorage.RemoveItemAsync(Constants.LocalStorage.PushNotificationsEnabled);
+            await LocalStorage.RemoveItemAsync(Constants.LocalStorage.PushNotificationsApproval);
+            await LocalStorage.RemoveItemAsync(Constants.LocalStorage.PushNotificationCount);
 
             // NavigateToLogout marks the navigation as a logout so the authentication page accepts
             // it; it must come last because it leaves the current page.
@@ -265,7 +265,7 @@ namespace MelbeVio.Client.Shared
             // only being bound to that checkbox.
             Darkmode = (bool)args.Value;
             await JSRuntime.InvokeVoidAsync("toggleDarkMode", Darkmode);
-            await LocalStorage.SetItemAsync<bool>("DarkMode", Darkmode);
+            await LocalStorage.SetItemAsync<bool>(Constants.LocalStorage.DarkMode, Darkmode);
         }
 
         #endregion

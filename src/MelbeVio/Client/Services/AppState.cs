@@ -11,7 +11,7 @@ namespace MelbeVio.Client.Services
     public class AppState : IDisposable
     {
         private readonly NavigationManager _navigationManager;
-        private readonly IJSRuntime _jSRuntime;
+        private readonly IJSRuntime _jsRuntime;
 
         private Stack<string> _history;
         bool _goBackEnabled;
@@ -47,10 +47,10 @@ namespace MelbeVio.Client.Services
 
         string _lastLocation = String.Empty;
 
-        public AppState(NavigationManager navigationManager, IJSRuntime jSRuntime, ToastService toastService)
+        public AppState(NavigationManager navigationManager, IJSRuntime jsRuntime, ToastService toastService)
         {
             _navigationManager = navigationManager;
-            _jSRuntime = jSRuntime;
+            _jsRuntime = jsRuntime;
             _history = new Stack<string>();
             _navigationManager.LocationChanged += OnLocationChanged;
         }
@@ -86,7 +86,7 @@ namespace MelbeVio.Client.Services
                 _history.Push(args.Location);
             }
 
-            await _jSRuntime.InvokeVoidAsync("removeBackdrop");
+            await _jsRuntime.InvokeVoidAsync("removeBackdrop");
         }
 
         /// <summary>

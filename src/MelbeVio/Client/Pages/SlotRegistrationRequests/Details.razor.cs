@@ -33,7 +33,7 @@ namespace MelbeVio.Client.Pages.SlotRegistrationRequests
     [Parameter]
     public string PilotId { get; set; } = default!;
     private Modal? ApproveModal;
-    private SlotRegistration? SelectSlotRegistration
+    private SlotRegistration? SelectedSlotRegistration
     {
       get; set;
     } = default!;
@@ -121,7 +121,7 @@ namespace MelbeVio.Client.Pages.SlotRegistrationRequests
       builder.AddAttribute(32, "ChildContent", (RenderFragment)(modalBuilder =>
       {
         modalBuilder.OpenComponent<ModalIcon>(33);
-        // The icon and header are separate methods, so they re-render from SelectSlotRegistration
+        // The icon and header are separate methods, so they re-render from SelectedSlotRegistration
         // each time the modal is shown.
         modalBuilder.AddAttribute(34, "ChildContent", (RenderFragment)BuildModalIcon);
         modalBuilder.CloseComponent();
@@ -182,7 +182,7 @@ namespace MelbeVio.Client.Pages.SlotRegistrationRequests
     private void BuildModalIcon(RenderTreeBuilder builder)
     {
       // Any value other than a sign-in, including no selection, gets the red close icon.
-      if (SelectSlotRegistration?.RequestType == SlotRegistrationRequestType.SignIn)
+      if (SelectedSlotRegistration?.RequestType == SlotRegistrationRequestType.SignIn)
       {
         builder.AddMarkupContent(35, "<span class=\"badge badge-indicator badge-success\" style=\"height:50px; width:50px; font-size:40px;\"><ion-icon name=\"checkmark-outline\"></ion-icon></span>");
         return;
@@ -193,13 +193,13 @@ namespace MelbeVio.Client.Pages.SlotRegistrationRequests
 
     private void BuildModalHeader(RenderTreeBuilder builder)
     {
-      builder.AddContent(40, SelectSlotRegistration?.FirstName);
+      builder.AddContent(40, SelectedSlotRegistration?.FirstName);
       builder.AddContent(41, " would like to ");
-      builder.AddContent(42, SelectSlotRegistration?.RequestType == SlotRegistrationRequestType.SignIn ? "sign in" : "sign out");
+      builder.AddContent(42, SelectedSlotRegistration?.RequestType == SlotRegistrationRequestType.SignIn ? "sign in" : "sign out");
       builder.AddMarkupContent(43, " on\n    ");
-      builder.AddContent(44, SelectSlotRegistration?.Slot?.Date.ToShortDateString());
+      builder.AddContent(44, SelectedSlotRegistration?.Slot?.Date.ToShortDateString());
       builder.AddMarkupContent(45, " at\n    ");
-      builder.AddContent(46, SelectSlotRegistration?.Slot?.Time.ToString("hh\\:mm"));
+      builder.AddContent(46, SelectedSlotRegistration?.Slot?.Time.ToString("hh\\:mm"));
     }
 
     protected override async Task OnInitializedAsync()
@@ -211,7 +211,7 @@ namespace MelbeVio.Client.Pages.SlotRegistrationRequests
     private async Task HandleClick(MouseEventArgs t, SlotRegistration request)
     {
       // Set before Show so the modal's icon and header render for this request.
-      SelectSlotRegistration = request;
+      SelectedSlotRegistration = request;
       await ApproveModal!.Show();
     }
 
@@ -220,12 +220,12 @@ namespace MelbeVio.Client.Pages.SlotRegistrationRequests
       UpdateSlotRegistrationRequest model = new()
       {
         Approved = true,
-        Type = SelectSlotRegistration!.RequestType,
+        Type = SelectedSlotRegistration!.RequestType,
       };
       // The PUT's status is not checked. The list is reloaded whatever the outcome, and it shows
       // the server's view afterwards.
-      await Http.PutAsJsonAsync($"api/slots/{SelectSlotRegistration.SlotId}/requests/{PilotId}", model);
-      SelectSlotRegistration = null;
+      await Http.PutAsJsonAsync($"api/slots/{SelectedSlotRegistration.SlotId}/requests/{PilotId}", model);
+      SelectedSlotRegistration = null;
       // Setting the list to null and calling StateHasChanged brings back the spinner while the
       // reload runs.
       _slotRegistrationRequests = null;
@@ -239,12 +239,12 @@ namespace MelbeVio.Client.Pages.SlotRegistrationRequests
       UpdateSlotRegistrationRequest model = new()
       {
         Approved = false,
-        Type = SelectSlotRegistration!.RequestType
+        Type = SelectedSlotRegistration!.RequestType
       };
       // Same flow as approving, with Approved false. The request type is still sent so the server
       // knows which kind is being declined.
-      await Http.PutAsJsonAsync($"api/slots/{SelectSlotRegistration.SlotId}/requests/{PilotId}", model);
-      SelectSlotRegistration = null;
+      await Http.PutAsJsonAsync($"api/slots/{SelectedSlotRegistration.SlotId}/requests/{PilotId}", model);
+      SelectedSlotRegistration = null;
       _slotRegistrationRequests = null;
       StateHasChanged();
       _slotRegistrationRequests = await Http.GetFromJsonAsync<List<SlotRegistration>>($"api/slots/requests/{PilotId}");

@@ -32,7 +32,7 @@ public class MapTests : AppTest
         SignIn("driver");
         var page = Render<Map>();
         page.WaitForAssertion(() => Assert.NotEmpty(JSInterop.Invocations["stubLeaflet.addMarker"]));
-        page.InvokeAsync(() => page.Instance.OnPositionRecieved(new GeolocationPosition { Coords = { Latitude = 46.68, Longitude = 7.86 } }));
+        page.InvokeAsync(() => page.Instance.OnPositionReceived(new GeolocationPosition { Coords = { Latitude = 46.68, Longitude = 7.86 } }));
         Eventually(() => Assert.Equal(46.68, Read(s => s.LastPositions[User.Id]).GetProperty("coords").GetProperty("latitude").GetDouble()));
         page.WaitForAssertion(() => Assert.Contains("\"latitude\": 46.68", page.Find("code").TextContent));
         Assert.Equal(46.68f, ((Marker)JSInterop.Invocations["stubLeaflet.updateShape"].Single().Arguments[1]!).Position.Lat);
@@ -45,7 +45,7 @@ public class MapTests : AppTest
         // Leaflet has not answered yet, so the map has no marker.
         JSInterop.SetupVoid("stubLeaflet.create", _ => true);
         var page = Render<Map>();
-        page.InvokeAsync(() => page.Instance.OnPositionRecieved(new GeolocationPosition { Coords = { Latitude = 46.68, Longitude = 7.86 } }));
+        page.InvokeAsync(() => page.Instance.OnPositionReceived(new GeolocationPosition { Coords = { Latitude = 46.68, Longitude = 7.86 } }));
         Eventually(() => Assert.Equal(46.68, Read(s => s.LastPositions[User.Id]).GetProperty("coords").GetProperty("latitude").GetDouble()));
         page.WaitForAssertion(() => Assert.Contains("\"latitude\": 46.68", page.Find("code").TextContent));
     }

@@ -6,9 +6,9 @@ namespace MelbeVio.Client
     {
         public static string ToShortDateWithDayString(this DateTime local)
         {
-            CultureInfo culturInfo = Thread.CurrentThread.CurrentCulture;
+            CultureInfo cultureInfo = Thread.CurrentThread.CurrentCulture;
 
-            return local.ToString($"ddd, {culturInfo.DateTimeFormat.ShortDatePattern}", culturInfo);
+            return local.ToString($"ddd, {cultureInfo.DateTimeFormat.ShortDatePattern}", cultureInfo);
         }
 
         public static string? ToShortDateWithDayString(this DateTime? local)
@@ -16,9 +16,9 @@ namespace MelbeVio.Client
             if (!local.HasValue)
                 return null;
 
-            CultureInfo culturInfo = Thread.CurrentThread.CurrentCulture;
+            CultureInfo cultureInfo = Thread.CurrentThread.CurrentCulture;
 
-            return local.Value.ToString($"ddd, {culturInfo.DateTimeFormat.ShortDatePattern}", culturInfo);
+            return local.Value.ToString($"ddd, {cultureInfo.DateTimeFormat.ShortDatePattern}", cultureInfo);
         }
 
 
@@ -27,9 +27,9 @@ namespace MelbeVio.Client
             if (!local.HasValue)
                 return null;
 
-            CultureInfo culturInfo = Thread.CurrentThread.CurrentCulture;
+            CultureInfo cultureInfo = Thread.CurrentThread.CurrentCulture;
 
-            return local.Value.ToString(culturInfo.DateTimeFormat.ShortDatePattern, culturInfo);
+            return local.Value.ToString(cultureInfo.DateTimeFormat.ShortDatePattern, cultureInfo);
         }
 
     }

@@ -27,7 +27,7 @@ public partial class BookingList : DataComponent
 
     private List<Booking> Bookings { get; set; }
     private Guid? SelectedBookingId { get; set; }
-    private int minDisatance = 180;
+    private int minDistance = 180;
 
     protected override async Task OnParametersSetAsync()
     {
@@ -71,14 +71,14 @@ public partial class BookingList : DataComponent
         try
         {
             if (this.referencePoint == null) return;
-            var changedTouches = t.ChangedTouches.Last();
-            var dx = referencePoint.ClientX - changedTouches.ClientX;
+            var lastTouch = t.ChangedTouches.Last();
+            var dx = referencePoint.ClientX - lastTouch.ClientX;
 
             var booking = this.Bookings.FirstOrDefault(x => x.Id == bookingId);
 
             // dx is start minus current X, so a positive value means the finger moved left.
             // Example: start 300, now 100 gives dx 200, past the 180 threshold.
-            if (dx > 0 && Math.Abs(dx) > minDisatance)
+            if (dx > 0 && Math.Abs(dx) > minDistance)
             {
                 // Returning when the flag is already set makes the device vibrate once per
                 // threshold crossing, not on every move event.
@@ -86,7 +86,7 @@ public partial class BookingList : DataComponent
                 await VibrationService.VibrateAsync(80);
                 booking.RightActionActive = true;
             }
-            else if (dx < 0 && Math.Abs(dx) > minDisatance)
+            else if (dx < 0 && Math.Abs(dx) > minDistance)
             {
                 if (booking.LeftActionActive) return;
                 await VibrationService.VibrateAsync(80);
@@ -110,7 +110,7 @@ public partial class BookingList : DataComponent
 
     /// <summary>
     /// Check-in is offered only on a rightward swipe (finger ends right of where it started, so dx
-    /// is negative) longer than minDisatance pixels. A leftward swipe is only logged.
+    /// is negative) longer than minDistance pixels. A leftward swipe is only logged.
     /// </summary>
     private async Task Swipe(TouchEventArgs t, Guid bookingId)
     {
@@ -118,14 +118,14 @@ public partial class BookingList : DataComponent
         {
             if (this.referencePoint == null) return;
 
-            var changedTouches = t.ChangedTouches.Last();
-            var dx = referencePoint.ClientX - changedTouches.ClientX;
+            var lastTouch = t.ChangedTouches.Last();
+            var dx = referencePoint.ClientX - lastTouch.ClientX;
 
-            if (dx > 0 && Math.Abs(dx) > minDisatance)
+            if (dx > 0 && Math.Abs(dx) > minDistance)
             {
                 Console.WriteLine("swiped left {0}", dx);
             }
-            else if (dx < 0 && Math.Abs(dx) > minDisatance)
+            else if (dx < 0 && Math.Abs(dx) > minDistance)
             {
                 Console.WriteLine("swiped right {0}", dx);
                 var booking = this.Bookings.SingleOrDefault(x => x.Id == bookingId);

@@ -102,9 +102,9 @@ public class Map : ComponentBase, IDisposable
 
         }
         // The method names are passed as strings and invoked from JavaScript, so renaming
-        // OnPositionRecieved or OnPositionError needs the matching [JSInvokable] method renamed
+        // OnPositionReceived or OnPositionError needs the matching [JSInvokable] method renamed
         // too.
-        _watchId = GeolocationService.WatchPosition<Map>(this, nameof(OnPositionRecieved), nameof(OnPositionError), _options);
+        _watchId = GeolocationService.WatchPosition<Map>(this, nameof(OnPositionReceived), nameof(OnPositionError), _options);
 
         _map = new TimeToFly.Blazor.Leaflet.Map(JsRuntime)
         {
@@ -143,7 +143,7 @@ public class Map : ComponentBase, IDisposable
     /// not returned to the caller.
     /// </summary>
     [JSInvokable]
-    public async void OnPositionRecieved(GeolocationPosition position)
+    public async void OnPositionReceived(GeolocationPosition position)
     {
         Console.WriteLine($"The current position: {position.Coords.Latitude} {position.Coords.Longitude}");
 

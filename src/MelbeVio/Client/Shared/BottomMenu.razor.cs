@@ -12,12 +12,12 @@ public partial class BottomMenu : IDisposable
 {
     private DotNetObjectReference<BottomMenu> bottomMenuRef;
     private bool _pushNotificationsEnabled;
-    private int _notifcationCount;
+    private int _notificationCount;
 
     protected override async Task OnInitializedAsync()
     {
         // When the key is absent this reads as 0.
-        _notifcationCount = await LocalStorage.GetItemAsync<int>(Constants.LocalStorage.PushNotificationCount);
+        _notificationCount = await LocalStorage.GetItemAsync<int>(Constants.LocalStorage.PushNotificationCount);
 
         // The badge is shown only if the browser supports push, push permission is granted, and
         // the user's stored setting is true; the checks short-circuit in that order.
@@ -42,11 +42,11 @@ public partial class BottomMenu : IDisposable
     [JSInvokable("MelbeVio.Client")]
     public async Task UpdateNotificationCount()
     {
-        _notifcationCount = await LocalStorage.GetItemAsync<int>(Constants.LocalStorage.PushNotificationCount);
+        _notificationCount = await LocalStorage.GetItemAsync<int>(Constants.LocalStorage.PushNotificationCount);
         // Read-increment-write, so the stored count goes up by exactly one per call, for example 4
         // becomes 5. Writing to storage also raises Changed, which refreshes the badge.
-        _notifcationCount++;
-        await LocalStorage.SetItemAsync(Constants.LocalStorage.PushNotificationCount, _notifcationCount);
+        _notificationCount++;
+        await LocalStorage.SetItemAsync(Constants.LocalStorage.PushNotificationCount, _notificationCount);
     }
 
     /// <summary>
@@ -67,7 +67,7 @@ public partial class BottomMenu : IDisposable
                     break;
 
                 case Constants.LocalStorage.PushNotificationCount:
-                    _notifcationCount = await LocalStorage.GetItemAsync<int>(Constants.LocalStorage.PushNotificationCount);
+                    _notificationCount = await LocalStorage.GetItemAsync<int>(Constants.LocalStorage.PushNotificationCount);
                     break;
 
                 default:

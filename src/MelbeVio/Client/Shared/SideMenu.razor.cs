@@ -154,8 +154,8 @@ namespace MelbeVio.Client.Shared
                 content.AddAttribute(86, "id", "darkmodesidebar");
                 content.AddAttribute(87, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, ToggleDarkMode));
                 // The checkbox is seeded from the stored preference loaded in OnInitializedAsync;
-                // ToggleDarkMode keeps Darkmode in step with the user's changes.
-                content.AddAttribute(88, "checked", Darkmode);
+                // ToggleDarkMode keeps DarkMode in step with the user's changes.
+                content.AddAttribute(88, "checked", DarkMode);
                 content.CloseElement();
                 content.AddMarkupContent(89, "\n                  <label class=\"form-check-label\" for=\"darkmodesidebar\"></label>");
                 content.CloseElement();
@@ -204,7 +204,7 @@ namespace MelbeVio.Client.Shared
         #endregion
 
         #region Fields
-        private bool Darkmode { get; set; }
+        private bool DarkMode { get; set; }
         #endregion
         #region LifeCycle
 
@@ -214,10 +214,10 @@ namespace MelbeVio.Client.Shared
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
-            Darkmode = await LocalStorage.GetItemAsync<bool>(Constants.LocalStorage.DarkMode);
+            DarkMode = await LocalStorage.GetItemAsync<bool>(Constants.LocalStorage.DarkMode);
             // The page theme is set through JavaScript, so it must be reapplied on load; the
             // checkbox state alone does not change the page.
-            await JSRuntime.InvokeVoidAsync("toggleDarkMode", Darkmode);
+            await JSRuntime.InvokeVoidAsync("toggleDarkMode", DarkMode);
         }
 
         #endregion
@@ -263,9 +263,9 @@ namespace MelbeVio.Client.Shared
         {
             // The checkbox change event delivers a bool value; the cast depends on this handler
             // only being bound to that checkbox.
-            Darkmode = (bool)args.Value;
-            await JSRuntime.InvokeVoidAsync("toggleDarkMode", Darkmode);
-            await LocalStorage.SetItemAsync<bool>(Constants.LocalStorage.DarkMode, Darkmode);
+            DarkMode = (bool)args.Value;
+            await JSRuntime.InvokeVoidAsync("toggleDarkMode", DarkMode);
+            await LocalStorage.SetItemAsync<bool>(Constants.LocalStorage.DarkMode, DarkMode);
         }
 
         #endregion
